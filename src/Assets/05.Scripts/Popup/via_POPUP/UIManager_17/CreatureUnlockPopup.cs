@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CreatureUnlockPopup : BasePopup<CreatureUnlockPopup>
+{
+	public GameObject goContents;
+
+	private bool _initialized;
+
+	private RectTransform _contentRect;
+
+	protected override void OnOpen()
+	{
+		base.OnOpen();
+		if (!_initialized)
+		{
+			Reload();
+		}
+	}
+
+	private void Reload()
+	{
+		int num = CreatureUnlockData.UnlockStageCount();
+		_contentRect = goContents.GetComponent<RectTransform>();
+		Vector2 cellSize = goContents.GetComponent<GridLayoutGroup>().cellSize;
+		int constraintCount = goContents.GetComponent<GridLayoutGroup>().constraintCount;
+		_contentRect.sizeDelta = new Vector2(_contentRect.sizeDelta.x, cellSize.y * Mathf.Ceil((float)num / constraintCount));
+		_contentRect.DOAnchorPosY(_contentRect.sizeDelta.y / -2f, 0f);
+		for (int i = 0; i < num; i++)
+		{
+			CreatureUnlockData creatureUnlockData = CreatureUnlockData.Get(i);
+			GameObject gameObject = Util.AddChild(goContents, (GameObject)Resources.Load("Prefabs/UI/List/UnlockItem"));
+			UIUnlockItem component = gameObject.GetComponent<UIUnlockItem>();
+			component.SetInfo(creatureUnlockData);
+		}
+		_initialized = true;
+	}
+}

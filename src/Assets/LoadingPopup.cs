@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class LoadingPopup : BasePopup<LoadingPopup>
+{
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SuggestionPopup : BasePopup<SuggestionPopup>
+{
+    public void OnTryAgain()
+    {
+
+    }
+
+    public void OnCreatureChange()
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+using TMPro;
+using UnityEngine;
+
+public class NoMatchPopup : BasePopup<NoMatchPopup>
+{
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class Cage : MonoBehaviour {
+    public CAGE_TYPE type;
+}

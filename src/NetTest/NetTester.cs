@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NetTester : MonoBehaviour
+{
+    public void OnConnectFailed()
+    {
+        CheckInternet.SetOffLine();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class CreatureDefeatState : StateMachineBehaviour
+{
+}
