@@ -1,0 +1,25 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// Runs the start (the host) as a process with a script and a fresh data folder, and returns what it printed.
+public static class HostRun
+{
+	public static string Run(string script, int timeoutSeconds = 120)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		string scriptFile = Path.Combine(dir, "script.txt");
+		File.WriteAllText(scriptFile, script);
+		string hostDll = Path.Combine(AppContext.BaseDirectory, "Host.dll");
+		var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+		psi.ArgumentList.Add(hostDll);
+		psi.ArgumentList.Add("--data"); psi.ArgumentList.Add(Path.Combine(dir, "data"));
+		psi.ArgumentList.Add("--script"); psi.ArgumentList.Add(scriptFile);
+		using var p = Process.Start(psi);
+		var err = p.StandardError.ReadToEndAsync();
+		string output = p.StandardOutput.ReadToEnd();
+		if (!p.WaitForExit(timeoutSeconds * 1000)) { p.Kill(true); throw new TimeoutException(output); }
+		return output + err.Result;
+	}
+}
