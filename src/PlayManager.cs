@@ -11,6 +11,7 @@ public enum PLAY_TYPE
     , PVP
     , PVP_QUALIFY
     , PVP_FTUE
+    , NONE
 }
 
 public class ZenbeVik

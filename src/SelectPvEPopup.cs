@@ -39,7 +39,7 @@ public class SelectPvEPopup : BasePopup<SelectPvEPopup>
   bool _bTest = false;
   bool _battlePressed = false;
 
-  public static void Open(PvEData pData, bool bTest) 
+  public static void Open(PvEData pData, bool bTest = false) 
   {
     if (_popup != null)
     {

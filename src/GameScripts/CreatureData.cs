@@ -35,7 +35,7 @@ public class CreatureData
     {
         return _creatureList.Find(x => x.id == creatureId);
     }
-    public static CreatureData Get(string name, int lv)
+    public static CreatureData Get(string name, int lv = 1)
     {
         if(_creatureMaps.ContainsKey(name))
         {

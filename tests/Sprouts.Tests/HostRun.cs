@@ -5,6 +5,11 @@ using System.IO;
 // Runs the start (the host) as a process with a script and a fresh data folder, and returns what it printed.
 public static class HostRun
 {
+	[ThreadStatic] static int s_ExitCode;
+
+	// The exit code of the last run on this thread.
+	public static int LastExitCode { get { return s_ExitCode; } }
+
 	public static string Run(string script, int timeoutSeconds = 120)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
@@ -20,6 +25,7 @@ public static class HostRun
 		var err = p.StandardError.ReadToEndAsync();
 		string output = p.StandardOutput.ReadToEnd();
 		if (!p.WaitForExit(timeoutSeconds * 1000)) { p.Kill(true); throw new TimeoutException(output); }
+		s_ExitCode = p.ExitCode;
 		return output + err.Result;
 	}
 }

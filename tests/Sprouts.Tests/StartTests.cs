@@ -6,6 +6,8 @@ public class StartTests
 	public void HostStartsAndQuits()
 	{
 		string output = HostRun.Run("quit\n");
-		Assert.Contains("quit", output);
+		Assert.Contains("Scene loaded: 1.Login", output);
+		Assert.Contains("> quit", output);
+		Assert.Equal(0, HostRun.LastExitCode);
 	}
 }

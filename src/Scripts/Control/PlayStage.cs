@@ -1671,7 +1671,7 @@ public class PlayStage : SceneSingleton<PlayStage>
                 {
                     if (anotherSrcNode != srcNode)
                     {
-                        Vector3[] anotherPath = srcNode.GetMovePath(1);
+                        List<Node> anotherPath = srcNode.GetMovePath(1);
                         node.AddSourcePath(anotherPath);
 
                         srcNode = anotherSrcNode;

@@ -35,6 +35,7 @@ public class Node : MonoBehaviour{
 
     public static int MAX_ROW = 8;
     public static int MAX_COL = 8;
+    public const int Player = 1, AI = SproutCharacter.AI_CHAR_ID;
 
     //이동경로를 Item찾기(FindSource)를 통해 실행됨
     public List<Vector3> GetSourcePath()
@@ -292,7 +293,7 @@ public class Node : MonoBehaviour{
 
     //장애물 생성 --------------------------------------------------
     //장애물 -> 구슬 (Step7>Step8에서 부활함)
-    public void ChangeToObstacle(ITEM_TYPE obsType, int nPowerColor, Node originNode = null)
+    public void ChangeToObstacle(ITEM_TYPE obsType, int nPowerColor = 0, Node originNode = null)
     {
         ChangeItem(obsType);
         StartCoroutine(RunChangeToObstacle(obsType, nPowerColor, originNode));

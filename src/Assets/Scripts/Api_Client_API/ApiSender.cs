@@ -694,7 +694,7 @@ public class ApiSender : Singleton<ApiSender>
         {
             foreach (ApiProtocol item in Enum.GetValues(typeof(ApiProtocol)))
             {
-                SendCheker.Add(item, new ProtocolChecker(true, true));
+                SendCheker[item] = new ProtocolChecker(true, true);
             }
         }
 

@@ -2,6 +2,8 @@ public class ReturnCode
 {
     public const int OK = 0;
     public const int ERR_NETWORK = -1;
+    public const int CC_RETURN_SIGNIN = 1;
+    public const int CC_RETURN_RECONNECT = 2;
     public const int ERR_DB = -1001;
     public const int ERR_ACCOUNT_NOT_FOUND = -2001;
     public const int ERR_ACCOUNT_BLOCKED = -2002;

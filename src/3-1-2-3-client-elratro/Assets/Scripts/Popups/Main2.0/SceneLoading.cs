@@ -49,6 +49,7 @@ public class SceneLoading : Singleton<SceneLoading>
 			_instance.OpenPopup("2.Lobby");
 		}
 	}
+	public static void MoveLobby(Enum transition) { MoveLobby(); }
 
 	public static void MovePlay()
 	{
@@ -59,7 +60,7 @@ public class SceneLoading : Singleton<SceneLoading>
 		}
 	}
 
-	public static void MovePlayPVE(bool bTestMode) {
+	public static void MovePlayPVE(bool bTestMode = false) {
 		if (_instance != null) {
 			ZenbeVik.SetMode(PLAY_TYPE.PVE, bTestMode);
 

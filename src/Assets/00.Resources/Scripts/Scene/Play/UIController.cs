@@ -923,7 +923,7 @@ public class UIController : SceneSingleton<UIController>
     }
 
 	//---------------------------------------------------------------------------------------------
-	public void UpdateLocalPoint(int nScore, int nDamage, int nCombo )
+	public void UpdateLocalPoint(int nScore, int nDamage, int nCombo = 0)
 	{	
 		if( localAddDamageText.enabled == false )
 		{

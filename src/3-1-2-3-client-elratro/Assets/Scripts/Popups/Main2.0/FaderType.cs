@@ -1,0 +1,5 @@
+// The transition of a scene move.
+public enum FaderType
+{
+	CROSS_FADE,
+}

@@ -1,0 +1,5 @@
+// The direction of a scene move.
+public enum SceneMoveDirection
+{
+	UpToDown,
+}

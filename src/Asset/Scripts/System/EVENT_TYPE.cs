@@ -1,0 +1,5 @@
+// Event names used through ToString() on UnityEventManager.
+public enum EVENT_TYPE
+{
+	ChangeBackground,
+}

@@ -1,0 +1,2 @@
+// The end of a PvP server connection attempt.
+public delegate void OnNetConnected(bool connected);

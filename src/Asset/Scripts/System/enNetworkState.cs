@@ -1,0 +1,6 @@
+public enum enNetworkState
+{
+	NoConnect,
+	TryingConnect,
+	Connected,
+}

@@ -1,0 +1,7 @@
+// The prize of the daily spin.
+public enum DailySpinResult
+{
+	Gold,
+	Gem,
+	Chest,
+}

@@ -1,0 +1,2 @@
+// The end of an FTUE step group.
+public delegate void OnFTUEClose(bool success);

@@ -1,0 +1,2 @@
+// The answer of one API request.
+public delegate void OnApiCallBack(JSONObject recv);

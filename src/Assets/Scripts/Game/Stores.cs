@@ -1,0 +1,4 @@
+// Imported by the shop and currency UI; it declares nothing.
+namespace Stores
+{
+}

@@ -1,0 +1,7 @@
+// The state of the chest opening stage.
+public enum GachaState
+{
+	Ready,
+	Running,
+	Closed,
+}

@@ -1,0 +1,2 @@
+// The end of the PvP server authentication.
+public delegate void OnServerAuthed(bool success);

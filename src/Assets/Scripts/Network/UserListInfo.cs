@@ -1,0 +1,5 @@
+public class UserListInfo
+{
+	public string accountSN;
+	public string userName;
+}

@@ -1,0 +1,7 @@
+// What a shop item sells.
+public enum ShopItemType
+{
+	CHEST,
+	GOLD,
+	INAPP,
+}

@@ -1,0 +1,2 @@
+// The end of a gem's ability.
+public delegate void OnAbilityUsed();

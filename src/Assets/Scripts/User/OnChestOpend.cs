@@ -1,0 +1,2 @@
+// The end of a chest opening request.
+public delegate void OnChestOpend(bool success);

@@ -1,0 +1,7 @@
+// The animation of a TextEffect.
+public enum EffectType
+{
+	NONE,
+	BLINK,
+	TELETYPE,
+}

@@ -1,0 +1,8 @@
+// What ContextMenuPopup answers.
+public enum ContextMenuResult
+{
+	NONE,
+	CANCEL,
+	INFO,
+	SWAP,
+}

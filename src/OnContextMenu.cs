@@ -1,0 +1,2 @@
+// The choice made in ContextMenuPopup.
+public delegate void OnContextMenu(ContextMenuResult result);

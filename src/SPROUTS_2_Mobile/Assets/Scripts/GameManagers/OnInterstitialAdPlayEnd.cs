@@ -1,0 +1,2 @@
+// The end of an interstitial ad.
+public delegate void OnInterstitialAdPlayEnd(bool result);

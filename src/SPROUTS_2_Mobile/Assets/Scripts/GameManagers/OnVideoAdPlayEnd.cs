@@ -1,0 +1,2 @@
+// The end of a rewarded video ad.
+public delegate void OnVideoAdPlayEnd(bool result);

@@ -1,0 +1,2 @@
+// The end of a board's match destruction.
+public delegate void OnDestroyMatchEnd();

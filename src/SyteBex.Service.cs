@@ -1,0 +1,4 @@
+// Imported by PlayManager; it declares nothing.
+namespace SyteBex.Service
+{
+}

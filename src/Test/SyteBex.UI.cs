@@ -1,0 +1,4 @@
+// Imported by the test tools; it declares nothing.
+namespace SyteBex.UI
+{
+}

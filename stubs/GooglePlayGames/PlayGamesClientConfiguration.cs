@@ -1,0 +1,14 @@
+// Stand-in for Google Play Games' PlayGamesClientConfiguration and its Builder (no options used).
+namespace GooglePlayGames.BasicApi
+{
+	public struct PlayGamesClientConfiguration
+	{
+		public class Builder
+		{
+			public PlayGamesClientConfiguration Build()
+			{
+				return new PlayGamesClientConfiguration();
+			}
+		}
+	}
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+// In-app purchases through the game's IAPManager, ApiSender and AccountManager against the API server stand-in: the billing
+// stand-in declines every purchase unless the test itself pays for it.
+[Collection("Player")]
+public class PurchaseTests : IDisposable
+{
+	const string GEMS = "com.belsalin.sprouts.gem_small";
+	readonly ApiServer _server;
+
+	public PurchaseTests()
+	{
+		string root = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
+			root = Path.GetDirectoryName(root);
+		string dir = Path.Combine(Path.GetTempPath(), "sprouts-iap-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
+		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+
+		_server = ApiServer.Start(0, 0, Application.version, null);
+		AuthConfig.API_SRV_URL = $"http://127.0.0.1:{_server.Port}";
+		AuthConfig.VERSION_URL = $"http://127.0.0.1:{_server.Port}/s3_1_0_0/version.json";
+		ApiSender old = UnityEngine.Object.FindObjectOfType<ApiSender>();   // one made for another server: a new one for this one
+		if (old != null)
+		{
+			UnityEngine.Object.Destroy(old.gameObject);
+			Player.RunFrame();
+		}
+		if (!InitManager.Initialized)
+		{
+			Singleton<Configure>.Instance.defaultCreatures = new[] { 101, 201, 301 };
+			Singleton<InitManager>.Instance.GetHashCode();
+			RunUntil(() => InitManager.Initialized);
+		}
+		SignIn();
+		new GameObject("WarningPopup").AddComponent<WarningPopup>();
+		Singleton<IAPManager>.Instance.GetHashCode();
+	}
+
+	public void Dispose()
+	{
+		_server.Stop();
+	}
+
+	[Fact]
+	public void UnpaidPurchaseFailsAndCreditsNothing()
+	{
+		Assert.True(IAPManager.Initialized);
+		Assert.Equal("$4.99", IAPManager.Instance.GetProduct("com.belsalin.sprouts.starter1").metadata.localizedPriceString);
+		int gems = AccountManager.CurrentUser.CurrentGem;
+
+		IAPManager.Instance.Purchase(GEMS);
+		Player.Run(0.5f);
+		Assert.True(WarningPopup.IsOpen);
+		Assert.Equal(gems, AccountManager.CurrentUser.CurrentGem);
+		SignIn();   // the server's count
+		Assert.Equal(gems, AccountManager.CurrentUser.CurrentGem);
+	}
+
+	[Fact]
+	public void PaidPurchaseSendsTheReceiptAndTheGemsArrive()
+	{
+		int gems = AccountManager.CurrentUser.CurrentGem, bought = ShopData.Get(GEMS).quantity;
+
+		StandardPurchasingModule.PayNextPurchaseForTest();
+		IAPManager.Instance.Purchase(GEMS);
+		RunUntil(() => AccountManager.CurrentUser.CurrentGem == gems + bought);
+		Assert.False(WarningPopup.IsOpen);
+		SignIn();   // the server's count
+		Assert.Equal(gems + bought, AccountManager.CurrentUser.CurrentGem);
+	}
+
+	static void SignIn()
+	{
+		bool done = false;
+		Singleton<ApiSender>.Instance.P_ACCOUNT_GET_LOGIN_NPSN(Singleton<StoreManager>.Instance.AccountSN, 0, 0, recv => done = (int)recv["errno"].n == 0);
+		RunUntil(() => done);
+	}
+
+	static void RunUntil(Func<bool> done)
+	{
+		var clock = Stopwatch.StartNew();
+		while (!done() && clock.Elapsed.TotalSeconds < 10)
+		{
+			Player.RunFrame();
+			Thread.Sleep(10);
+		}
+		Assert.True(done());
+	}
+}
