@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 
 public static class Program
@@ -21,8 +23,17 @@ public static class Program
 		string resources = AppContext.BaseDirectory;
 		while (resources != null && !Directory.Exists(Path.Combine(resources, "Resources")))
 			resources = Path.GetDirectoryName(resources.TrimEnd(Path.DirectorySeparatorChar));
+		if (apiPort == "0") apiPort = FreePort();
+		if (pvpPort == "0") pvpPort = FreePort();
 		Player.Setup(Path.Combine(resources ?? ".", "Resources"), Path.GetFullPath(data), Path.Combine(AppContext.BaseDirectory, "scenes.json"),
 			new Dictionary<string, string> { { "{apiPort}", apiPort }, { "{pvpPort}", pvpPort } });
+		// The game's two servers on loopback; a port already taken is taken by another start's servers, which this one shares.
+		PvPServer pvp = new PvPServer();
+		ApiServer api = null;
+		try { pvp.Start(int.Parse(pvpPort)); }
+		catch (SocketException) { pvp = null; Debug.Log("PvP server: port " + pvpPort + " in use, sharing it"); }
+		try { api = ApiServer.Start(int.Parse(apiPort), int.Parse(pvpPort), Application.version, Path.GetFullPath(data)); }
+		catch (HttpListenerException) { Debug.Log("API server: port " + apiPort + " in use, sharing it"); }
 		Player.LoadScene("1.Login");
 		TextReader input = script != null ? new StreamReader(script) : Console.In;
 		string line;
@@ -30,6 +41,17 @@ public static class Program
 		{
 		}
 		Player.Quit();
+		if (api != null) api.Stop();
+		if (pvp != null) pvp.Stop();
 		return 0;
+	}
+
+	static string FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port.ToString();
 	}
 }

@@ -10,7 +10,7 @@ public static class HostRun
 	// The exit code of the last run on this thread.
 	public static int LastExitCode { get { return s_ExitCode; } }
 
-	public static string Run(string script, int timeoutSeconds = 120)
+	public static string Run(string script, int timeoutSeconds = 120, params string[] options)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
@@ -21,6 +21,10 @@ public static class HostRun
 		psi.ArgumentList.Add(hostDll);
 		psi.ArgumentList.Add("--data"); psi.ArgumentList.Add(Path.Combine(dir, "data"));
 		psi.ArgumentList.Add("--script"); psi.ArgumentList.Add(scriptFile);
+		// servers on free ports unless the test names them
+		if (Array.IndexOf(options, "--api-port") < 0) { psi.ArgumentList.Add("--api-port"); psi.ArgumentList.Add("0"); }
+		if (Array.IndexOf(options, "--pvp-port") < 0) { psi.ArgumentList.Add("--pvp-port"); psi.ArgumentList.Add("0"); }
+		foreach (string option in options) psi.ArgumentList.Add(option);
 		using var p = Process.Start(psi);
 		var err = p.StandardError.ReadToEndAsync();
 		string output = p.StandardOutput.ReadToEnd();
