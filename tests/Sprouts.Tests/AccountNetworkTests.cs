@@ -130,7 +130,7 @@ public class AccountNetworkTests
 		// an API server that takes the first result and refuses the second
 		var requests = new List<string>();
 		var http = new HttpListener();
-		http.Prefixes.Add("http://127.0.0.1:" + FreePort() + "/");
+		http.Prefixes.Add("http://127.0.0.1:" + World.FreePort() + "/");
 		http.Start();
 		new Thread(() =>
 		{
@@ -167,7 +167,7 @@ public class AccountNetworkTests
 		List<PvPResult> left;
 		try
 		{
-			RunUntil(() => user.UnCommitedPvPResults.List.Count == 1);
+			World.RunUntil(() => user.UnCommitedPvPResults.List.Count == 1);
 		}
 		finally
 		{
@@ -202,13 +202,7 @@ public class AccountNetworkTests
 	// A fresh data folder, the tables the account reads, and the saved player loaded once as the login scene does.
 	static void Setup()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-account-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup();
 		CreatureData.Init(Resources.Load<TextAsset>("Data/creatures"));
 		ChestData.Init(Resources.Load<TextAsset>("Data/chests"));
 		PvPData.Init(Resources.Load<TextAsset>("Data/pvp"));
@@ -226,25 +220,5 @@ public class AccountNetworkTests
 		PvPResults saved = new PvPResults();
 		saved.From(new JSONObject(SecurityPlayerPrefs.GetString("SPROUTS_PVP_RESULTS", string.Empty)));
 		return saved.List;
-	}
-
-	static int FreePort()
-	{
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done() && clock.Elapsed.TotalSeconds < 10)
-		{
-			Player.RunFrame();
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
 	}
 }

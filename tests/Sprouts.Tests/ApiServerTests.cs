@@ -15,13 +15,7 @@ public class ApiServerTests : IDisposable
 	// A server of its own for each test (a new ApiSender for it), and the tables and saved player as InitManager loads them.
 	public ApiServerTests()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-api-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup();
 		_server = ApiServer.Start(0, 0, Application.version, null);
 		AuthConfig.API_SRV_URL = "http://127.0.0.1:" + _server.Port;
 		ApiSender old = UnityEngine.Object.FindObjectOfType<ApiSender>();
@@ -100,7 +94,7 @@ public class ApiServerTests : IDisposable
 	{
 		bool? ok = null;
 		Singleton<AccountManager>.Instance.RequestUserInfo(0, success => ok = success);
-		RunUntil(() => ok != null);
+		World.RunUntil(() => ok != null);
 		Assert.True(ok);
 	}
 
@@ -108,18 +102,7 @@ public class ApiServerTests : IDisposable
 	{
 		JSONObject answer = null;
 		send(recv => answer = recv);
-		RunUntil(() => answer != null);
+		World.RunUntil(() => answer != null);
 		return (int)answer["errno"].n;
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done() && clock.Elapsed.TotalSeconds < 10)
-		{
-			Player.RunFrame();
-			Thread.Sleep(5);
-		}
-		Assert.True(done());
 	}
 }

@@ -52,13 +52,7 @@ public class CoreRulesTests
 	[Fact]
 	public void ManagersOutliveSceneLoadsAndSceneObjectsDoNot()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-core-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"scenes\":{\"CoreA\":[],\"CoreB\":[]}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup("{\"scenes\":{\"CoreA\":[],\"CoreB\":[]}}");
 		Player.LoadScene("CoreA");
 
 		// a manager placed in the scene is the instance; one reached first through Instance is created

@@ -15,19 +15,10 @@ public class DataTests
 	[Fact]
 	public void InitManagerLoadsTheTablesAndRefusesAnOlderVersion()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-data-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup();
 
 		// version.json as the API server serves it, first with a newer version
-		var listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
+		int port = World.FreePort();
 		var http = new HttpListener();
 		http.Prefixes.Add($"http://127.0.0.1:{port}/");
 		http.Start();
@@ -48,9 +39,9 @@ public class DataTests
 		Singleton<Configure>.Instance.defaultCreatures = new[] { 101, 201, 301 };
 		CheckInternet.SetOnline();
 		InitManager manager = InitManager.Instance;
-		RunUntil(() => InitManager.Initialized);
+		World.RunUntil(() => InitManager.Initialized);
 		manager.Validate();
-		RunUntil(() => !manager.IsAvailableVersion());
+		World.RunUntil(() => !manager.IsAvailableVersion());
 
 		// read back what the loaders built, in their order: PvE stages name AI, creatures and objectives
 		PvEData stage = PvEData.GetStage(1);
@@ -67,18 +58,7 @@ public class DataTests
 
 		required = Application.version;
 		manager.Validate();
-		RunUntil(() => manager.IsAvailableVersion());
+		World.RunUntil(() => manager.IsAvailableVersion());
 		http.Stop();
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done() && clock.Elapsed.TotalSeconds < 10)
-		{
-			Player.RunFrame();
-			Thread.Sleep(10);
-		}
-		Assert.True(done());
 	}
 }

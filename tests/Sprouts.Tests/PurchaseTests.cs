@@ -16,13 +16,7 @@ public class PurchaseTests : IDisposable
 
 	public PurchaseTests()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-iap-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup();
 
 		_server = ApiServer.Start(0, 0, Application.version, null);
 		AuthConfig.API_SRV_URL = $"http://127.0.0.1:{_server.Port}";
@@ -37,7 +31,7 @@ public class PurchaseTests : IDisposable
 		{
 			Singleton<Configure>.Instance.defaultCreatures = new[] { 101, 201, 301 };
 			Singleton<InitManager>.Instance.GetHashCode();
-			RunUntil(() => InitManager.Initialized);
+			World.RunUntil(() => InitManager.Initialized);
 		}
 		SignIn();
 		new GameObject("WarningPopup").AddComponent<WarningPopup>();
@@ -71,7 +65,7 @@ public class PurchaseTests : IDisposable
 
 		StandardPurchasingModule.PayNextPurchaseForTest();
 		IAPManager.Instance.Purchase(GEMS);
-		RunUntil(() => AccountManager.CurrentUser.CurrentGem == gems + bought);
+		World.RunUntil(() => AccountManager.CurrentUser.CurrentGem == gems + bought);
 		Assert.False(WarningPopup.IsOpen);
 		SignIn();   // the server's count
 		Assert.Equal(gems + bought, AccountManager.CurrentUser.CurrentGem);
@@ -81,17 +75,6 @@ public class PurchaseTests : IDisposable
 	{
 		bool done = false;
 		Singleton<ApiSender>.Instance.P_ACCOUNT_GET_LOGIN_NPSN(Singleton<StoreManager>.Instance.AccountSN, 0, 0, recv => done = (int)recv["errno"].n == 0);
-		RunUntil(() => done);
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done() && clock.Elapsed.TotalSeconds < 10)
-		{
-			Player.RunFrame();
-			Thread.Sleep(10);
-		}
-		Assert.True(done());
+		World.RunUntil(() => done);
 	}
 }

@@ -25,13 +25,7 @@ public class PvPServerTests : IDisposable
 
 	public PvPServerTests()
 	{
-		string root = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
-			root = Path.GetDirectoryName(root);
-		string dir = Path.Combine(Path.GetTempPath(), "sprouts-pvp-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "scenes.json"), "{\"version\":\"1.0.0\",\"scenes\":{}}");
-		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		World.Setup();
 		// the tables GC_GAME_START_NOTI reads for the AI's creatures
 		CreatureData.Init(Resources.Load<TextAsset>("Data/creatures"));
 		CreatureUnlockData.Init(Resources.Load<TextAsset>("Data/creature_unlock"));
