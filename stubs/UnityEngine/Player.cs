@@ -26,6 +26,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<string, AsyncOperation>> s_SceneLoads = new List<KeyValuePair<string, AsyncOperation>>();
 		static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
 		static readonly List<Type> s_Filling = new List<Type>();
+		static readonly List<KeyValuePair<Component, string>> s_Nulls = new List<KeyValuePair<Component, string>>();
 		const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		class DelayedCall
@@ -475,6 +476,9 @@ namespace UnityEngine
 			return !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 		}
 
+		// A field the scene table sets to null (a reference only the running game sets) stays null.
+		internal static void KeepNull(Component c, string field) { s_Nulls.Add(new KeyValuePair<Component, string>(c, field)); }
+
 		// As Unity's serializer does, null serialized strings, arrays and lists become empty; null engine-object fields get placeholders.
 		static void FillPlaceholders(Component c)
 		{
@@ -489,7 +493,7 @@ namespace UnityEngine
 					foreach (FieldInfo f in t.GetFields(Members))
 					{
 						Type ft = f.FieldType;
-						if (!IsSerialized(f) || !ReferenceEquals(f.GetValue(c), null))
+						if (!IsSerialized(f) || !ReferenceEquals(f.GetValue(c), null) || s_Nulls.Exists(x => ReferenceEquals(x.Key, c) && x.Value == f.Name))
 							continue;
 						if (ft == typeof(string))
 							f.SetValue(c, "");
@@ -508,11 +512,12 @@ namespace UnityEngine
 			finally
 			{
 				s_Filling.RemoveAt(s_Filling.Count - 1);
+				s_Nulls.RemoveAll(x => ReferenceEquals(x.Key, c));
 			}
 		}
 
-		// A blank object of `type` for a field `name`: a child GameObject (with the component), or a blank asset.
-		internal static Object Blank(GameObject owner, string name, Type type)
+		// A blank object of `type` for a field `name`: a child GameObject (with the component, its fields set by `setFields`), or a blank asset.
+		internal static Object Blank(GameObject owner, string name, Type type, Action<Component> setFields = null)
 		{
 			if (type.IsAbstract || (typeof(Component).IsAssignableFrom(type) && s_Filling.Contains(type)))
 				return null;
@@ -520,7 +525,7 @@ namespace UnityEngine
 			{
 				GameObject go = new GameObject(name, owner.transform, false, false);
 				go.m_BlankArt = true;
-				return type == typeof(GameObject) ? go : (Object)go.GetComponent(type);
+				return type == typeof(GameObject) ? go : (Object)AddComponent(go, type, setFields);
 			}
 			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is null)
 				return null;
@@ -535,6 +540,13 @@ namespace UnityEngine
 		{
 			int dot = spec.LastIndexOf('.');
 			string typeName = spec.Substring(0, dot), method = spec.Substring(dot + 1);
+			// "Component[#n].field.Method": the method of the object the component's field holds (PlayStage.hintAction.DoSwap)
+			string[] members = new string[0];
+			if (typeName.Contains(".") && SceneTable.FindType(typeName.Split('#')[0]) is null)
+			{
+				members = typeName.Substring(typeName.IndexOf('.') + 1).Split('.');
+				typeName = typeName.Substring(0, typeName.IndexOf('.'));
+			}
 			int n = 0;
 			if (typeName.Contains("#"))
 			{
@@ -555,7 +567,18 @@ namespace UnityEngine
 				Debug.LogError("press: no live " + typeName + "#" + n + " (" + live.Count + " live)");
 				return;
 			}
-			Component target = live[n];
+			object target = live[n];
+			foreach (string member in members)
+			{
+				FieldInfo f = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				PropertyInfo p = f is null ? target.GetType().GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+				target = f is not null ? f.GetValue(target) : p is not null ? p.GetValue(target) : null;
+				if (target is null || (target is Object && !((Object)target).Alive))
+				{
+					Debug.LogError("press: " + typeName + "." + string.Join(".", members) + " is null");
+					return;
+				}
+			}
 			MethodInfo m = null;
 			for (Type t = target.GetType(); m is null && t is not null; t = t.BaseType)
 				m = t.GetMethods(Members).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length)
@@ -589,7 +612,7 @@ namespace UnityEngine
 				foreach (object o in (IEnumerable)open)
 					popups.Add(o is Object ? ((Object)o).name : Convert.ToString(o));
 			Console.Out.WriteLine("[screen] popups: " + string.Join(", ", popups));
-			foreach (GameObject go in AllObjects(false).ToArray())
+			foreach (GameObject go in AllObjects(false).Where(x => !InClosedPopup(x)).ToArray())
 				foreach (Component c in go.m_Components.ToArray())
 				{
 					PropertyInfo p = c.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
@@ -607,6 +630,20 @@ namespace UnityEngine
 						Console.Out.WriteLine("[screen] text " + PathOf(go.transform) + ": " + text.Replace("\r", "").Replace("\n", "\\n"));
 				}
 			Console.Out.Flush();
+		}
+
+		// A text of a popup (or of the loading screen) whose panel, goPopup, is hidden: in the game it is inside that panel.
+		static bool InClosedPopup(GameObject go)
+		{
+			for (Transform t = go.transform; t is not null; t = t.m_Parent)
+				foreach (Component c in t.m_GameObject.m_Components)
+				{
+					FieldInfo f = c.GetType().GetField("goPopup", BindingFlags.Instance | BindingFlags.Public);
+					GameObject panel = f is null ? null : f.GetValue(c) as GameObject;
+					if (panel is not null && !panel.m_ActiveSelf)
+						return true;
+				}
+			return false;
 		}
 
 		// --- scenes ---

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources and TextAsset: text assets read from the Resources folder; anything else is blank art.
+// Stand-in for Unity's Resources and TextAsset: text assets read from the Resources folder, prefabs from the scene table; anything else is blank art.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +40,7 @@ namespace UnityEngine
 			{
 				GameObject prefab = (GameObject)Cached(path, typeof(GameObject), () =>
 				{
-					GameObject go = new GameObject(Path.GetFileName(path), null, false, true);
+					GameObject go = SceneManagement.SceneTable.Prefab(path) ?? new GameObject(Path.GetFileName(path), null, false, true);
 					go.m_BlankArt = true;
 					return go;
 				});

@@ -52,10 +52,10 @@ public class CreatureController : SceneSingleton<CreatureController>
         Instance.RunCameraMove();
     }
 
-    // The tutorial's own creature (FTUE.localcreatures).
+    // The tutorial's own creature (the tutorial part's localCreatures).
     public static void LoadFTUELocal()
     {
-        CreatureData data = CreatureData.Get(FTUE.Current.localcreatures[0]);
+        CreatureData data = CreatureData.Get(FTUEPopup.Current.localCreatures[0]);
         Instance.Show(Instance._localModels, Instance.localDock, data.model);
     }
 
