@@ -28,11 +28,13 @@ public static class Program
 		Player.Setup(Path.Combine(resources ?? ".", "Resources"), Path.GetFullPath(data), Path.Combine(AppContext.BaseDirectory, "scenes.json"),
 			new Dictionary<string, string> { { "{apiPort}", apiPort }, { "{pvpPort}", pvpPort } });
 		// The game's two servers on loopback; a port already taken is taken by another start's servers, which this one shares.
-		PvPServer pvp = new PvPServer();
+		// --no-servers: the game is told the ports, but no server listens there (the servers are down).
+		bool noServers = Array.IndexOf(args, "--no-servers") >= 0;
+		PvPServer pvp = noServers ? null : new PvPServer();
 		ApiServer api = null;
-		try { pvp.Start(int.Parse(pvpPort)); }
+		try { if (pvp != null) pvp.Start(int.Parse(pvpPort)); }
 		catch (SocketException) { pvp = null; Debug.Log("PvP server: port " + pvpPort + " in use, sharing it"); }
-		try { api = ApiServer.Start(int.Parse(apiPort), int.Parse(pvpPort), Application.version, Path.GetFullPath(data)); }
+		try { if (!noServers) api = ApiServer.Start(int.Parse(apiPort), int.Parse(pvpPort), Application.version, Path.GetFullPath(data)); }
 		catch (HttpListenerException) { Debug.Log("API server: port " + apiPort + " in use, sharing it"); }
 		Player.LoadScene("1.Login");
 		TextReader input = script != null ? new StreamReader(script) : Console.In;

@@ -30,7 +30,7 @@ class IronSourceAgent : IronSourceIAgent
 	public void onApplicationPause(bool pause) { }
 	public bool isRewardedVideoAvailable() { return false; }
 	public void showRewardedVideo() { }
-	public void loadInterstitial() { }
+	public void loadInterstitial() { Debug.Log("IronSource.loadInterstitial"); }
 	public bool isInterstitialReady() { return false; }
 	public void showInterstitial() { }
 }

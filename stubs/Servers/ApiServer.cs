@@ -28,7 +28,8 @@ public class ApiServer
 	static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
 
 	readonly HttpListener _http = new HttpListener();
-	readonly System.Random _random = new System.Random();
+	// SPROUTS_API_SEED: the same draws (daily quests, prizes) on each start, as a test needs them
+	readonly System.Random _random = int.TryParse(Environment.GetEnvironmentVariable("SPROUTS_API_SEED"), out int seed) ? new System.Random(seed) : new System.Random();
 	ApiState _state = new ApiState();
 	string _file, _version;
 	int _pvpPort;
@@ -146,6 +147,8 @@ public class ApiServer
 		}
 		byte[] bytes = Encoding.UTF8.GetBytes(body);
 		c.Response.ContentType = "application/json";
+		// no kept-alive connection: the listener drops one idle for 15 s, while the client may still send on it
+		c.Response.KeepAlive = false;
 		c.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		c.Response.Close();
 	}

@@ -12,6 +12,7 @@ namespace UnityEngine
 		internal bool m_Template;      // a prefab asset (Resources.Load): never active in the world
 		internal bool m_Building;      // being built (scene load, Instantiate): lifecycle waits until it is done
 		internal bool m_BlankArt;      // a placeholder or blank prefab: GetComponent adds what it lacks
+		internal bool m_Placeholder;   // made for an inspector field no scene set
 		internal bool m_DontDestroy;
 		Transform m_Transform;
 

@@ -115,6 +115,7 @@ namespace UnityEngine
 			GameObject go = new GameObject(source.m_Name, parent, parent is null, false);
 			go.m_ActiveSelf = source.m_ActiveSelf;
 			go.m_BlankArt = source.m_BlankArt;
+			go.m_Placeholder = source.m_Placeholder;
 			go.layer = source.layer;
 			go.tag = source.tag;
 			go.transform.CopyFrom(source.transform);

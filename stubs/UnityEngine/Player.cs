@@ -131,13 +131,7 @@ namespace UnityEngine
 				}
 			}
 			ResumeCoroutines(typeof(WaitForFixedUpdate));
-			Component[] scripts = s_Scripts.ToArray();
-			foreach (Component c in scripts)
-				if (c.m_OnEnabled && !c.m_Started && c.Alive)
-				{
-					c.m_Started = true;
-					Send(c, "Start");
-				}
+			Component[] scripts = StartPending();
 			foreach (Component c in scripts)
 				if (c.m_OnEnabled && c.m_Started && c.Alive)
 					Send(c, "Update");
@@ -155,11 +149,24 @@ namespace UnityEngine
 						Call(call.owner, m, null);
 				}
 			ResumeCoroutines(null);
-			foreach (Component c in scripts)
+			// as Unity's delayed start-up: what the Update phase made starts before LateUpdate, in the same frame
+			foreach (Component c in StartPending())
 				if (c.m_OnEnabled && c.m_Started && c.Alive)
 					Send(c, "LateUpdate");
 			ResumeCoroutines(typeof(WaitForEndOfFrame));
 			FlushDestroyed();
+		}
+
+		static Component[] StartPending()
+		{
+			Component[] scripts = s_Scripts.ToArray();
+			foreach (Component c in scripts)
+				if (c.m_OnEnabled && !c.m_Started && c.Alive)
+				{
+					c.m_Started = true;
+					Send(c, "Start");
+				}
+			return scripts;
 		}
 
 		// --- the object world ---
@@ -525,6 +532,7 @@ namespace UnityEngine
 			{
 				GameObject go = new GameObject(name, owner.transform, false, false);
 				go.m_BlankArt = true;
+				go.m_Placeholder = true;
 				return type == typeof(GameObject) ? go : (Object)AddComponent(go, type, setFields);
 			}
 			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is null)
@@ -540,6 +548,7 @@ namespace UnityEngine
 		{
 			int dot = spec.LastIndexOf('.');
 			string typeName = spec.Substring(0, dot), method = spec.Substring(dot + 1);
+			// a last string parameter takes the remaining words, none giving "" (an emptied input field: ChangePopup.inputAccount.set_text)
 			// "Component[#n].field.Method": the method of the object the component's field holds (PlayStage.hintAction.DoSwap)
 			string[] members = new string[0];
 			if (typeName.Contains(".") && SceneTable.FindType(typeName.Split('#')[0]) is null)
@@ -582,7 +591,7 @@ namespace UnityEngine
 			MethodInfo m = null;
 			for (Type t = target.GetType(); m is null && t is not null; t = t.BaseType)
 				m = t.GetMethods(Members).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length)
-					?? t.GetMethods(Members).FirstOrDefault(x => x.Name == method && x.GetParameters().Length > 0 && x.GetParameters().Length <= args.Length
+					?? t.GetMethods(Members).FirstOrDefault(x => x.Name == method && x.GetParameters().Length > 0 && x.GetParameters().Length <= args.Length + 1
 						&& x.GetParameters().Last().ParameterType == typeof(string));
 			if (m is null)
 			{
@@ -615,6 +624,9 @@ namespace UnityEngine
 			foreach (GameObject go in AllObjects(false).Where(x => !InClosedPopup(x)).ToArray())
 				foreach (Component c in go.m_Components.ToArray())
 				{
+					// a toggle shows whether it is on (the settings' music and sound switches)
+					if (c is UI.Toggle && ((Behaviour)c).m_Enabled)
+						Console.Out.WriteLine("[screen] toggle " + PathOf(go.transform) + ": " + (((UI.Toggle)c).isOn ? "on" : "off"));
 					PropertyInfo p = c.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
 					if (p is null || p.PropertyType != typeof(string) || !p.CanRead || (c is Behaviour && !((Behaviour)c).m_Enabled))
 						continue;
@@ -633,10 +645,11 @@ namespace UnityEngine
 		}
 
 		// A text of a popup (or of the loading screen) whose panel, goPopup, is hidden: in the game it is inside that panel.
+		// (The scene table's own children of a popup stand where the table puts them: only placeholders are taken for its panel's.)
 		static bool InClosedPopup(GameObject go)
 		{
-			for (Transform t = go.transform; t is not null; t = t.m_Parent)
-				foreach (Component c in t.m_GameObject.m_Components)
+			for (Transform t = go.transform; t.m_Parent is not null; t = t.m_Parent)
+				foreach (Component c in t.m_GameObject.m_Placeholder ? t.m_Parent.m_GameObject.m_Components : new List<Component>())
 				{
 					FieldInfo f = c.GetType().GetField("goPopup", BindingFlags.Instance | BindingFlags.Public);
 					GameObject panel = f is null ? null : f.GetValue(c) as GameObject;

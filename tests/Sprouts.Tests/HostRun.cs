@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -12,12 +13,19 @@ public static class HostRun
 
 	public static string Run(string script, int timeoutSeconds = 120, params string[] options)
 	{
+		return Run(null, script, timeoutSeconds, options);
+	}
+
+	// The same with environment variables for the host process (e.g. the Facebook stand-in's test identity).
+	public static string Run(IDictionary<string, string> environment, string script, int timeoutSeconds = 120, params string[] options)
+	{
 		string dir = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		string scriptFile = Path.Combine(dir, "script.txt");
 		File.WriteAllText(scriptFile, script);
 		string hostDll = Path.Combine(AppContext.BaseDirectory, "Host.dll");
 		var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+		if (environment != null) foreach (var pair in environment) psi.Environment[pair.Key] = pair.Value;
 		psi.ArgumentList.Add(hostDll);
 		psi.ArgumentList.Add("--data"); psi.ArgumentList.Add(Path.Combine(dir, "data"));
 		psi.ArgumentList.Add("--script"); psi.ArgumentList.Add(scriptFile);

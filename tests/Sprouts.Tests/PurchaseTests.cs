@@ -71,6 +71,50 @@ public class PurchaseTests : IDisposable
 		Assert.Equal(gems + bought, AccountManager.CurrentUser.CurrentGem);
 	}
 
+	// Issue 15: the starter pack (from stage 15) and the shop's in-app item, paid by the test: the package's chest opens in the
+	// gacha with its creatures, gold and gems, the next package is offered; the shop item's gems arrive.
+	[Fact]
+	public void PaidStarterPackOpensItsChestAndShopItemBringsGems()
+	{
+		bool done = false;
+		Singleton<ApiSender>.Instance.P_USER_FINISH_PVE_STAGE(15, true, 0, 0, 0, 0, 0, 0, recv => done = true);
+		World.RunUntil(() => done);
+		SignIn();
+		PackageData.Reload();
+		GameObject audio = new GameObject("AudioManager");   // as in "1.Login", with its two sources
+		audio.AddComponent<AudioSource>();
+		audio.AddComponent<AudioSource>();
+		audio.AddComponent<AudioManager>();
+		new GameObject("GachaStage").AddComponent<GachaStage>().goContent.SetActive(false);
+		new GameObject("UITopGem").AddComponent<UITopGem>();
+		new GameObject("UICollectCurrency").AddComponent<UICollectCurrency>();
+		PackagePopup pack = new GameObject("PackagePopup").AddComponent<PackagePopup>();
+		User user = AccountManager.CurrentUser;
+		int gems = user.CurrentGem, gold = user.CurrentGold;
+
+		PackagePopup.Open();
+		Assert.Equal("$4.99", pack.price.text);
+		StandardPurchasingModule.PayNextPurchaseForTest();
+		pack.OnBuyPressed();
+		World.RunUntil(() => GachaStage.IsOpen);
+		Assert.Equal("creature_mole", user.openGachaCreatures[0].name);
+		Assert.Equal(10, user.openGachaCreatures[0].getCount);
+		Assert.Equal(new[] { gems + 100, gold + 2000 }, new[] { user.CurrentGem, user.CurrentGold });
+		Assert.Equal("com.belsalin.sprouts.starter2", PackageData.Current.package);
+
+		GameObject item = new GameObject("GemSmall");
+		item.SetActive(false);
+		UIShopItem gemItem = item.AddComponent<UIShopItem>();
+		gemItem.itemType = ShopItemType.INAPP;
+		gemItem.shopItemName = GEMS;
+		item.SetActive(true);
+		StandardPurchasingModule.PayNextPurchaseForTest();
+		gemItem.OnPressed();
+		World.RunUntil(() => user.CurrentGem == gems + 200);
+		SignIn();   // the server's count
+		Assert.Equal(new[] { gems + 200, gold + 2000, 1 }, new[] { AccountManager.CurrentUser.CurrentGem, AccountManager.CurrentUser.CurrentGold, AccountManager.CurrentUser.BuyPackageNo });
+	}
+
 	static void SignIn()
 	{
 		bool done = false;
