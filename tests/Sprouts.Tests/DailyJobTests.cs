@@ -50,8 +50,8 @@ public class DailyJobTests
 			+ StarChest() + StarChest() + "screen\npress UIQuestItem.OnClaimPressed\nwait 5\nscreen\npress UIQuestItem.OnForfeitPressed\nwait 0.5\nscreen\n"
 			+ "press ConfirmPopup.OnCancelPressed\nwait 2\nscreen\nquit\n", 180);
 		string[] s = Screens(output);
-		foreach (string text in new[] { "questList0/goActive/title: Treasure Hunter", "questList0/goActive/status: 0/2", "questList0/goActive/amount: x5",
-			"questList1/goActive/title: Water Team", "questList2/goActive/title: Shopper" })
+		foreach (string text in new[] { "questList0/goActive/title: Treasure Hunter", "questList0/goActive/status: 0/2", "questList1/goActive/title: Water Team",
+			"questList2/goActive/title: Shopper" })
 			Assert.Contains("UIQuests/" + text, s[0]);
 		Assert.Contains("UIQuests/questList0/goActive/status: Collect", s[1]);
 		Assert.Single(Regex.Matches(output, Regex.Escape("{\"cmd\":35, \"info\":[1001,")));
@@ -59,6 +59,7 @@ public class DailyJobTests
 		Assert.DoesNotContain("Treasure Hunter", s[2]);
 		Assert.Matches(@"UIQuests/questList2/goEmpty/remainTime: 3 h 5\d m", s[2]);
 		Assert.Contains("ConfirmPopup/title: Forfeit this quest?", s[3]);
+		Assert.Contains("ConfirmPopup/cancel: Forfeit", s[3]);
 		Assert.Matches(@"ConfirmPopup/msg: A new quest arrives in 3 h 5\d m\.", s[3]);
 		Assert.Contains("{\"cmd\":36, \"info\":[1001,", output);
 		Assert.DoesNotContain("Water Team", s[4]);

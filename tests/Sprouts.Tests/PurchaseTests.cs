@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -13,6 +14,7 @@ public class PurchaseTests : IDisposable
 {
 	const string GEMS = "com.belsalin.sprouts.gem_small";
 	readonly ApiServer _server;
+	readonly List<GameObject> _made = new List<GameObject>();   // a test's own objects, gone with it
 
 	public PurchaseTests()
 	{
@@ -41,6 +43,9 @@ public class PurchaseTests : IDisposable
 	public void Dispose()
 	{
 		_server.Stop();
+		foreach (GameObject go in _made)
+			UnityEngine.Object.Destroy(go);
+		Player.RunFrame();
 	}
 
 	[Fact]
@@ -85,10 +90,10 @@ public class PurchaseTests : IDisposable
 		audio.AddComponent<AudioSource>();
 		audio.AddComponent<AudioSource>();
 		audio.AddComponent<AudioManager>();
-		new GameObject("GachaStage").AddComponent<GachaStage>().goContent.SetActive(false);
-		new GameObject("UITopGem").AddComponent<UITopGem>();
-		new GameObject("UICollectCurrency").AddComponent<UICollectCurrency>();
-		PackagePopup pack = new GameObject("PackagePopup").AddComponent<PackagePopup>();
+		Make<GachaStage>().goContent.SetActive(false);
+		Make<UITopGem>();
+		Make<UICollectCurrency>();
+		PackagePopup pack = Make<PackagePopup>();
 		User user = AccountManager.CurrentUser;
 		int gems = user.CurrentGem, gold = user.CurrentGold;
 
@@ -102,17 +107,20 @@ public class PurchaseTests : IDisposable
 		Assert.Equal(new[] { gems + 100, gold + 2000 }, new[] { user.CurrentGem, user.CurrentGold });
 		Assert.Equal("com.belsalin.sprouts.starter2", PackageData.Current.package);
 
-		GameObject item = new GameObject("GemSmall");
-		item.SetActive(false);
-		UIShopItem gemItem = item.AddComponent<UIShopItem>();
+		UIShopItem gemItem = Make<UIShopItem>();
 		gemItem.itemType = ShopItemType.INAPP;
 		gemItem.shopItemName = GEMS;
-		item.SetActive(true);
 		StandardPurchasingModule.PayNextPurchaseForTest();
 		gemItem.OnPressed();
 		World.RunUntil(() => user.CurrentGem == gems + 200);
 		SignIn();   // the server's count
 		Assert.Equal(new[] { gems + 200, gold + 2000, 1 }, new[] { AccountManager.CurrentUser.CurrentGem, AccountManager.CurrentUser.CurrentGold, AccountManager.CurrentUser.BuyPackageNo });
+	}
+
+	T Make<T>() where T : Component
+	{
+		_made.Add(new GameObject(typeof(T).Name));
+		return _made[_made.Count - 1].AddComponent<T>();
 	}
 
 	static void SignIn()
