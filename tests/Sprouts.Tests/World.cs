@@ -11,7 +11,7 @@ using Xunit;
 // and run until a condition holds.
 public static class World
 {
-	public static void Setup(string sceneTable = "{\"version\":\"1.0.0\",\"scenes\":{}}")
+	public static void Setup(string sceneTable = "{\"version\":\"1.0.0\",\"scenes\":{\"World\":[]}}")
 	{
 		string root = AppContext.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(root, "Resources", "Data")))
@@ -20,6 +20,9 @@ public static class World
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(Path.Combine(dir, "scenes.json"), sceneTable);
 		Player.Setup(Path.Combine(root, "Resources"), Path.Combine(dir, "data"), Path.Combine(dir, "scenes.json"), null);
+		// a scene of its own: what an earlier test left in its scene (a stage still listening to the game's events) goes
+		if (sceneTable.Contains("\"World\""))
+			Player.LoadScene("World");
 	}
 
 	public static void RunUntil(Func<bool> done, double seconds = 10)
