@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
@@ -13,65 +15,23 @@ public class BoardRulesCollection { }
 [Collection("Board rules")]
 public class BoardRulesTests : IDisposable
 {
-	static bool s_prefabs;
-	static GameObject s_unset;
-	readonly List<GameObject> _roots = new List<GameObject>();
+	// The match scene: the stage and the scene singletons the board calls on; the prefabs as the host's scene table gives them.
+	const string Scenes = "{\"scenes\":{\"Empty\":[],\"Board\":[{\"name\":\"PlayStage\",\"components\":[{\"type\":\"PlayStage\","
+		+ "\"fields\":{\"ovenTouchItem\":null,\"touchedItem\":null,\"swappedItem\":null}}]},{\"name\":\"Scene\",\"components\":["
+		+ "{\"type\":\"PowerUpController\",\"fields\":{\"powerUpItems\":[{\"useItem\":null},{\"useItem\":null},{\"useItem\":null}]}},"
+		+ "{\"type\":\"UIController\"},{\"type\":\"SproutObjectPool\"},{\"type\":\"GemAnimCurves\"}]}]},\"prefabs\":";
 	PlayStage _stage;
 
-	// The match scene: the stage and the scene singletons the board calls on; the prefabs as the game's Resources hold them.
 	public BoardRulesTests()
 	{
-		if (!s_prefabs)
-		{
-			s_prefabs = true;
-			s_unset = new GameObject("unset");
-			s_unset.SetActive(false);
-			Node node = Prefab<Node>(Configure.NodePrefab(), "board", "hp", "item", "obstacle");
-			if (node.tile == null)
-			{
-				node.tile = new GameObject("tile").AddComponent<Tile>();
-				node.tile.transform.SetParent(node.transform);
-			}
-			foreach (string path in new[] { Configure.Gem(), Configure.PowerGemCol(), Configure.PowerGemRow(), Configure.PowerGemBomb(), Configure.Rainbow(), Configure.Ability() })
-			{
-				Item item = Prefab<Item>(path, "board", "node", "obstacle");
-				item.fxParticles = new ParticleSystem[0];
-				item.dropPath = new List<Vector3>();
-			}
-			Obstacle obstacle = Prefab<Obstacle>(Configure.Obstacle(), "item", "aiItem", "node", "aiNode");
-			obstacle.freezeSteps = Steps(obstacle, 4);
-			obstacle.cageSteps = Steps(obstacle, 3);
-			obstacle.mushroomSteps = Steps(obstacle, 5);
-			obstacle.stumpSteps = Steps(obstacle, 3);
-		}
-
-		GameObject scene = Root("Scene");
-		PowerUpController powerUps = scene.AddComponent<PowerUpController>();
-		powerUps.powerUpItems = new PowerUpItem[3];
-		for (int i = 0; i < 3; i++)
-		{
-			powerUps.powerUpItems[i] = Root("slot" + i).AddComponent<PowerUpItem>();
-		}
-		scene.AddComponent<UIController>();
-		scene.AddComponent<SproutObjectPool>();
-		scene.AddComponent<GemAnimCurves>();
-		Player.RunFrame();
-
+		using JsonDocument host = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "scenes.json")));
+		World.Setup(Scenes + host.RootElement.GetProperty("prefabs").GetRawText() + "}");
 		AccountManager account = AccountManager.Instance;     // the player the match counts quests for (QuestManager)
-		PlayStage.RNG = RandomUtil.CreateRNG(7);
-		powerUps.Init(new List<UserCreature>());
 	}
 
 	public void Dispose()
 	{
-		if (_stage != null)
-		{
-			UnityEngine.Object.Destroy(_stage.gameObject);
-		}
-		foreach (GameObject go in _roots)
-		{
-			UnityEngine.Object.Destroy(go);
-		}
+		Player.LoadScene("Empty");
 		Player.RunFrame();
 	}
 
@@ -221,14 +181,12 @@ public class BoardRulesTests : IDisposable
 	// Builds the board as the match start does: a new stage, PlayStage.GenerateBoard with the start packet's gems on the board file's tiles.
 	void Build(params string[] rows)
 	{
-		if (_stage != null)
-		{
-			UnityEngine.Object.Destroy(_stage.gameObject);
-			Player.RunFrame();
-		}
-		_stage = new GameObject("PlayStage").AddComponent<PlayStage>();
-		Unset(_stage, "ovenTouchItem", "touchedItem", "swappedItem");
+		Player.LoadScene("Board");
+		Player.RunFrame();
+		_stage = PlayStage.Instance;
 		typeof(PlayStage).GetField("_localChar", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_stage, new SproutCharacter());
+		PlayStage.RNG = RandomUtil.CreateRNG(7);
+		PowerUpController.Instance.Init(new List<UserCreature>());
 
 		Node.MAX_ROW = rows.Length;
 		Node.MAX_COL = rows[0].Length;
@@ -273,45 +231,5 @@ public class BoardRulesTests : IDisposable
 	IEnumerable<ITEM_TYPE> AllTypes()
 	{
 		return Enumerable.Range(0, Node.MAX_ROW * Node.MAX_COL).Select(o => _stage.GetNode(o).item.type);
-	}
-
-	GameObject Root(string name)
-	{
-		GameObject go = new GameObject(name);
-		_roots.Add(go);
-		return go;
-	}
-
-	// A prefab as the game's Resources hold it: the component, with only the references the prefab itself sets.
-	static T Prefab<T>(string path, params string[] unset) where T : Component
-	{
-		T c = Resources.Load<GameObject>(path).GetComponent<T>();
-		Unset(c, unset);
-		return c;
-	}
-
-	static SpriteRenderer[] Steps(Component prefab, int count)
-	{
-		SpriteRenderer[] steps = new SpriteRenderer[count];
-		for (int k = 0; k < count; k++)
-		{
-			steps[k] = new GameObject("step" + k).AddComponent<SpriteRenderer>();
-			steps[k].transform.SetParent(prefab.transform);
-		}
-		return steps;
-	}
-
-	static void Unset(Component c, params string[] fields)
-	{
-		foreach (string name in fields)
-		{
-			FieldInfo f = c.GetType().GetField(name);
-			Component blank = f.GetValue(c) as Component;
-			if (blank != null && blank.transform.parent == c.transform)
-			{
-				blank.transform.SetParent(s_unset.transform);
-			}
-			f.SetValue(c, null);
-		}
 	}
 }

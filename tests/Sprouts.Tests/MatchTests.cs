@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// The match ("3.Play"). The player closes each tutorial step as it shows, and swaps the gems the game's own hint gives
+// (PlayStage.TestCheckHint asks for it, PlayStage.hintAction.DoSwap plays it); the server's account is read from its file.
+public class MatchTests
+{
+	static readonly string Steps = Repeat("press FTUEStep.OnContinued\nwait 1\n", 25);
+	const string QuitTutorial = "wait 5\npress UIController.OnPausePressed\npress PausePopup.OnQuitPressed\nwait 3\n";
+	const string StartStage = "press LobbyStage.OnPvEPressed\nwait 1\npress SelectPvEPopup.OnBattlePressed\nwait 5\n";
+
+	static string Repeat(string s, int n) { return string.Concat(Enumerable.Repeat(s, n)); }
+
+	static string Moves(int n) { return Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 3.4\n", n); }
+
+	static string Play(string script, out string account)
+	{
+		string data = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
+		string output = HostRun.Run(script + "quit\n", 400, "--data", data);
+		account = File.ReadAllText(Path.Combine(data, "api-server.json"));
+		return output;
+	}
+
+	static string Last(string output) { return output.Substring(output.LastIndexOf("[screen] scene:")); }
+
+	// Issue 13 item 2: a new account plays PvE stage 1 as the tutorial and wins it; the result is sent and the lobby follows.
+	[Fact]
+	public void TutorialIsWonAndLeadsToTheLobby()
+	{
+		string output = Play("wait 6\nscreen\n" + Steps + Moves(15) + "wait 25\nscreen\npress ResultPvEPopup.OnNextPressed\nwait 8\nscreen\n", out string account);
+		Assert.Contains("[screen] text FTUEPopup/Part1/Step1/Chat: FTUE_MATCH_1_1", output);
+		Assert.Contains("[screen] popups: ResultPvEPopup", output);
+		Assert.Contains("[screen] text ResultPvEPopup/Popup/WinStage/WinText: Stage clear!", output);
+		Assert.Contains("\"pveStage\":1,", account);
+		string lobby = Last(output);
+		Assert.Contains("[screen] scene: 2.Lobby", lobby);
+		Assert.Contains("[screen] text LobbyStage/nextPvEStage: Stage 2", lobby);
+		Assert.Contains("[screen] text LobbyStage/userGold: 225", lobby);
+	}
+
+	// Issue 14 item 2: a stage started from the lobby spends a heart; quitting it once engaged loses it, and the loss is sent.
+	[Fact]
+	public void StageFromTheLobbyIsLostAndTheResultSent()
+	{
+		string output = Play(QuitTutorial + StartStage + Steps + "press UIController.OnPausePressed\nwait 1\nscreen\npress PausePopup.OnQuitPressed\n"
+			+ "wait 8\nscreen\npress ResultPvEPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
+		Assert.Contains("[screen] text PausePopup/msg: You will lose a life.", output);
+		Assert.Contains("[screen] popups: ResultPvEPopup", output);
+		Assert.Contains("\"hearts\":4,", account);
+		Assert.Contains("\"pveStarted\":false,", account);
+		Assert.Contains("[screen] text LobbyStage/lifeStatus: 4", Last(output));
+	}
+
+	// Issue 14 item 2: pausing a stage before the first move and quitting gives the heart back.
+	[Fact]
+	public void PauseAndQuitRestoresTheHeart()
+	{
+		string output = Play(QuitTutorial + StartStage + "press UIController.OnPausePressed\npress PausePopup.OnQuitPressed\nwait 8\nscreen\n", out string account);
+		Assert.Contains("\"hearts\":5,", account);
+		Assert.Contains("\"pveStarted\":false,", account);
+		string lobby = Last(output);
+		Assert.Contains("[screen] scene: 2.Lobby", lobby);
+		Assert.Contains("[screen] text LobbyStage/lifeStatus: 5", lobby);
+	}
+
+	// Issue 14 item 3: the first qualifying round is a single play against the scripted AI; the result is shown and sent.
+	[Fact]
+	public void QualifyRoundIsPlayedAgainstTheAI()
+	{
+		string output = Play(LobbyTests.ToLobby + "press LobbyStage.OnBattlePressed\nwait 14\nscreen\n" + Moves(25) + "wait 20\nscreen\n"
+			+ "press ResultWinPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
+		Assert.Contains("[screen] text UIController/enemyName: ", output);
+		Assert.Contains("[screen] popups: ResultWinPopup", output);
+		Assert.Contains("[screen] text ResultWinPopup/matchDurationText: Time: ", output);
+		Assert.Matches("\"wins\":1,\"losses\":0|\"wins\":0,\"losses\":1", account);
+		Assert.Contains("[screen] scene: 2.Lobby", Last(output));
+	}
+}
