@@ -25,16 +25,22 @@ public class MatchTests
 
 	static string Last(string output) { return output.Substring(output.LastIndexOf("[screen] scene:")); }
 
-	// Issue 13 item 2: a new account plays PvE stage 1 as the tutorial and wins it; the result is sent and the lobby follows.
+	// Issue 13 item 2: a new account plays PvE stage 1 as the tutorial and wins it; the result is sent, then the lobby's name
+	// step (the player types a name, USER_CHANGE_NAME) and the lobby with the new name follow.
 	[Fact]
 	public void TutorialIsWonAndLeadsToTheLobby()
 	{
-		string output = Play("wait 6\nscreen\n" + Steps + Moves(15) + "wait 25\nscreen\npress ResultPvEPopup.OnNextPressed\nwait 8\nscreen\n", out string account);
+		string output = Play("wait 6\nscreen\n" + Steps + Moves(15) + "wait 25\nscreen\npress ResultPvEPopup.OnNextPressed\nwait 8\nscreen\n"
+			+ "press FTUEChangeName.inputAccount.set_text Sprig\npress FTUEStep.OnSetPlayerNamePressed\nwait 2\nscreen\n", out string account);
 		Assert.Contains("[screen] text FTUEPopup/Part1/Step1/Chat: FTUE_MATCH_1_1", output);
 		Assert.Contains("[screen] popups: ResultPvEPopup", output);
 		Assert.Contains("[screen] text ResultPvEPopup/Popup/WinStage/WinText: Stage clear!", output);
 		Assert.Contains("\"pveStage\":1,", account);
+		Assert.Contains("\"name\":\"Sprig\"", account);
+		Assert.Contains("[screen] text FTUEPopup/Part1/Step1/Chat: FTUE_LOBBY_1_1_1", output);
 		string lobby = Last(output);
+		Assert.Contains("[screen] text LobbyStage/userName: Sprig", lobby);
+		Assert.DoesNotContain("FTUEPopup/Part1/Step1", lobby);
 		Assert.Contains("[screen] scene: 2.Lobby", lobby);
 		Assert.Contains("[screen] text LobbyStage/nextPvEStage: Stage 2", lobby);
 		Assert.Contains("[screen] text LobbyStage/userGold: 225", lobby);
