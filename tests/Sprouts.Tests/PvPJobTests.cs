@@ -7,7 +7,7 @@ using Xunit;
 // five times), a chest slot is freed by opening a qualifying chest with gems, then the lobby's battle button opens JoinPopup.
 public class PvPJobTests
 {
-	const string Qualified = LobbyTests.ToLobby + "press PvPTools.OnResultPvP\nwait 1\npress PvPTools.OnResultPvP\nwait 1\npress PvPTools.OnResultPvP\nwait 1\n"
+	internal const string Qualified = LobbyTests.ToLobby + "press PvPTools.OnResultPvP\nwait 1\npress PvPTools.OnResultPvP\nwait 1\npress PvPTools.OnResultPvP\nwait 1\n"
 		+ "press PvPTools.OnResultPvP\nwait 1\npress PvPTools.OnResultPvP\nwait 2\npress UIGachaButton.OnGachaPressed\npress ChestInfoPopup.OnOpenPressed\nwait 3\n";
 
 	static readonly string Duel = "press LobbyStage.OnBattlePressed\nwait 14\nscreen\n"

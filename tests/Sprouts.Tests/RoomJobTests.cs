@@ -1,0 +1,27 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+// Two players: two hosts on the same stand-ins (the second shares the first one's ports), qualified alike (equal medals, the
+// same "map"), press battle together and are paired in one room by the PvP server.
+public class RoomJobTests
+{
+	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 1.4\n", 3));
+
+	// Issue 14 item 5: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
+	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
+	[Fact]
+	public void TwoPlayersMeetAndSeeTheOthersMoves()
+	{
+		string api = World.FreePort().ToString(), pvp = World.FreePort().ToString(), battle = PvPJobTests.Qualified + "press LobbyStage.OnBattlePressed\nwait 14\n";
+		var a = Task.Run(() => HostRun.Run(battle + Moves + "wait 1\nscreen\nwait 6\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		var b = Task.Run(() => HostRun.Run(battle + "wait 10\nscreen\nwait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		string outA = a.Result, outB = b.Result;
+		string nameA = outA.Split("[screen] text UIController/myName: ")[1].Split('\n')[0], nameB = outB.Split("[screen] text UIController/myName: ")[1].Split('\n')[0];
+		Assert.NotEqual(nameA, nameB);
+		Assert.Contains("[screen] text UIController/enemyName: " + nameB, outA);
+		Assert.Contains("[screen] text UIController/enemyName: " + nameA, outB);
+		Assert.Contains("[screen] text UIController/pvpLocalMoveText: 30\n", outB);
+		Assert.Contains("[screen] text UIController/pvpOppMoveText: 2", outB);
+	}
+}
