@@ -8,14 +8,14 @@ public class RoomJobTests
 {
 	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 1.4\n", 3));
 
-	// Issue 14 item 5: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
+	// Issue 14 items 5 and 6: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
 	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
 	[Fact]
-	public void TwoPlayersMeetAndSeeTheOthersMoves()
+	public void TwoPlayersMeetAndSeeTheOthersMovesAndEmote()
 	{
 		string api = World.FreePort().ToString(), pvp = World.FreePort().ToString(), battle = PvPJobTests.Qualified + "press LobbyStage.OnBattlePressed\nwait 14\n";
-		var a = Task.Run(() => HostRun.Run(battle + Moves + "wait 1\nscreen\nwait 6\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
-		var b = Task.Run(() => HostRun.Run(battle + "wait 10\nscreen\nwait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		var a = Task.Run(() => HostRun.Run(battle + Moves + "wait 1\nscreen\nwait 2\npress UIController.OnChatPressed\nwait 0.3\npress ChatPopup.OnChatPressed 4\nwait 6\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		var b = Task.Run(() => HostRun.Run(battle + "wait 8\n" + string.Concat(Enumerable.Repeat("screen\nwait 0.5\n", 8)) + "wait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
 		string outA = a.Result, outB = b.Result;
 		string nameA = outA.Split("[screen] text UIController/myName: ")[1].Split('\n')[0], nameB = outB.Split("[screen] text UIController/myName: ")[1].Split('\n')[0];
 		Assert.NotEqual(nameA, nameB);
@@ -23,5 +23,7 @@ public class RoomJobTests
 		Assert.Contains("[screen] text UIController/enemyName: " + nameA, outB);
 		Assert.Contains("[screen] text UIController/pvpLocalMoveText: 30\n", outB);
 		Assert.Contains("[screen] text UIController/pvpOppMoveText: 2", outB);
+		// Issue 14 item 6: A's emote, sent as CG_GAME_CHAT_REQ and relayed, shows on B's side (ChatPopup.Recv)
+		Assert.Contains("[screen] text ChatPopup/Recv/Text: Hello there!", outB);
 	}
 }
