@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json.Nodes;
 
 // Runs the start (the host) as a process with a script and a fresh data folder, and returns what it printed.
 public static class HostRun
@@ -39,5 +40,18 @@ public static class HostRun
 		if (!p.WaitForExit(timeoutSeconds * 1000)) { p.Kill(true); throw new TimeoutException(output); }
 		s_ExitCode = p.ExitCode;
 		return output + err.Result;
+	}
+
+	// A fresh data folder with an account taken to the lobby, then its account on the API server (the saved state) changed, for
+	// the runs that follow; where the game has no way to get there in a test's time.
+	public static string LobbyAccount(Action<JsonNode> change)
+	{
+		string data = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
+		Run(LobbyTests.ToLobby + "quit\n", 120, "--data", data);
+		string file = Path.Combine(data, "api-server.json");
+		JsonNode state = JsonNode.Parse(File.ReadAllText(file));
+		change(state["accounts"]["1001"]);
+		File.WriteAllText(file, state.ToJsonString());
+		return data;
 	}
 }

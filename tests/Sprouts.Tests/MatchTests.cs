@@ -59,6 +59,24 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/lifeStatus: 4", Last(output));
 	}
 
+	// Issue 14 item 1: with no hearts left (the account the server kept is given none, the next due in 25 minutes) the stage
+	// isn't started: the server refuses it (-2014) and LifeRefillPopup comes instead, with the time to the next heart.
+	[Fact]
+	public void NoHeartsBringsTheLifeRefillInstead()
+	{
+		string data = HostRun.LobbyAccount(account =>
+		{
+			account["hearts"] = 0;
+			account["heartTime"] = DateTime.UtcNow;
+		});
+		string output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\n" + StartStage + "screen\nquit\n", 120, "--data", data);
+		string lobby = Last(output);
+		Assert.Contains("[screen] scene: 2.Lobby\n[screen] popups: LifeRefillPopup\n", lobby);
+		Assert.Contains("[screen] text LobbyStage/lifeStatus: 0\n", lobby);
+		Assert.Contains("[screen] text LifeRefillPopup/Popup/Buy/lifeStatus: Next life in 24m ", lobby);
+		Assert.Contains("\"hearts\":0,", File.ReadAllText(Path.Combine(data, "api-server.json")));
+	}
+
 	// Issue 14 item 2: pausing a stage before the first move and quitting gives the heart back.
 	[Fact]
 	public void PauseAndQuitRestoresTheHeart()
@@ -71,16 +89,20 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/lifeStatus: 5", lobby);
 	}
 
-	// Issue 14 item 3: the first qualifying round is a single play against the scripted AI; the result is shown and sent.
+	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
+	// shows the qualifier progress (wins of 5). The first round is passed by the game's own test tool (PvPTools), as the stage-20
+	// lobby tutorial that unlocks the duel isn't in the scene table.
 	[Fact]
 	public void QualifyRoundIsPlayedAgainstTheAI()
 	{
-		string output = Play(LobbyTests.ToLobby + "press LobbyStage.OnBattlePressed\nwait 14\nscreen\n" + Moves(25) + "wait 20\nscreen\n"
-			+ "press ResultWinPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
+		string output = Play(LobbyTests.ToLobby + "press PvPTools.OnResultPvP\nwait 3\npress LobbyStage.OnBattlePressed\nwait 14\nscreen\n" + Moves(25)
+			+ "wait 20\nscreen\npress ResultWinPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
 		Assert.Contains("[screen] text UIController/enemyName: ", output);
 		Assert.Contains("[screen] popups: ResultWinPopup", output);
 		Assert.Contains("[screen] text ResultWinPopup/matchDurationText: Time: ", output);
-		Assert.Matches("\"wins\":1,\"losses\":0|\"wins\":0,\"losses\":1", account);
-		Assert.Contains("[screen] scene: 2.Lobby", Last(output));
+		Assert.Matches("\"wins\":2,\"losses\":0|\"wins\":1,\"losses\":1", account);
+		string lobby = Last(output), wins = account.Split("\"wins\":")[1].Split(',')[0];
+		Assert.Contains("[screen] scene: 2.Lobby", lobby);
+		Assert.Contains("[screen] text LobbyStage/qrStatus: " + wins + "/5\n", lobby);
 	}
 }

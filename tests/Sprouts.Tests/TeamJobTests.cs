@@ -60,6 +60,32 @@ public class TeamJobTests
 		Assert.Equal(upgrades, All(last, @"UICreatures/tfTexts/level: (2)\n").Length);
 	}
 
+	// Issue 13 item 6, short of gold: the account the server kept is given 10 gold, 1 gem and 6 more Owl cards (the game has no way
+	// to spend its gold down in a test's time). Level 2 asks 20 gold: CurrencyPopup offers the 10 missing for 1 gem, the exchange
+	// (USER_EXCHANGE_DIAMOND_TO_GOLD) and the upgrade follow. Level 3 asks 50 gold for 3 gems, and with none left it is refused.
+	[Fact]
+	public void UpgradeShortOfGoldExchangesGemsAndIsRefusedWithoutThem()
+	{
+		string data = HostRun.LobbyAccount(account =>
+		{
+			account["gold"] = 10;
+			account["gems"] = 1;
+			account["creatures"]["creature_owl"]["count"] = 7;
+		});
+		string upgrade = "press CreaturePopup.OnUpgradePressed\nwait 0.5\nscreen\npress CurrencyPopup.OnBuyPressed\nwait 1\nscreen\n";
+		string[] s = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\npress UICreatureItem#0.OnUpgradePressed\nwait 0.2\n" + upgrade
+			+ "press UpgradePopup.OnClosePressed\nwait 2.2\n" + upgrade + "quit\n", 120, "--data", data).Split("[screen] scene: ").Skip(1).ToArray();
+		Assert.Contains("popups: CurrencyPopup, CreaturePopup\n", s[0]);
+		Assert.Contains("CurrencyPopup/price: 1<sprite name=gem>\n", s[0]);
+		Assert.Contains("popups: UpgradePopup, CreaturePopup\n", s[1]);
+		Assert.Contains("CreaturePopup/levelText: 2\n", s[2]);
+		Assert.Contains("UITopGold/userGold: 0\n[screen] text UITopGem/userGem: 0\n", s[2]);
+		Assert.Contains("CurrencyPopup/price: 3<sprite name=gem>\n", s[2]);
+		Assert.Contains("popups: WarningPopup, CreaturePopup\n", s[3]);
+		Assert.Contains("WarningPopup/msg: Not enough gems.\n", s[3]);
+		Assert.Contains("CreaturePopup/levelText: 2\n", s[3]);
+	}
+
 	// Issue 13 item 13: the arena tiers of PvPData, the highest first, with the medals each needs and its chest bonus; the profile's level and xp.
 	[Fact]
 	public void ArenaTiersAndProfile()
