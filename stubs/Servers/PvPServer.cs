@@ -305,6 +305,7 @@ public class PvPServer
 		List<Session> chars = new List<Session>(room.players);
 		if (room.withAI)
 			chars.Add(ai);
+		int[] gems = Enumerable.Range(0, 81).Select(i => random.Next(0, 6)).ToArray();
 		SendRoom(room, GCProtocol.GC_GAME_START_NOTI, p =>
 		{
 			p.Write(tick);
@@ -322,9 +323,9 @@ public class PvPServer
 					p.Write(creature.Value);
 				}
 			}
-			p.Write((ushort)81);
-			for (int i = 0; i < 81; i++)
-				p.Write(random.Next(0, 6));
+			p.Write((ushort)gems.Length);
+			foreach (int gem in gems)
+				p.Write(gem);
 		});
 	}
 

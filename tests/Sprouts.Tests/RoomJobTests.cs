@@ -6,7 +6,7 @@ using Xunit;
 // same "map"), press battle together and are paired in one room by the PvP server.
 public class RoomJobTests
 {
-	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 1.4\n", 3));
+	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 3.4\n", 3));
 
 	// Issue 14 items 5 and 6: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
 	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
@@ -15,7 +15,7 @@ public class RoomJobTests
 	{
 		string api = World.FreePort().ToString(), pvp = World.FreePort().ToString(), battle = PvPJobTests.Qualified + "press LobbyStage.OnBattlePressed\nwait 14\n";
 		var a = Task.Run(() => HostRun.Run(battle + Moves + "wait 1\nscreen\nwait 2\npress UIController.OnChatPressed\nwait 0.3\npress ChatPopup.OnChatPressed 4\nwait 6\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
-		var b = Task.Run(() => HostRun.Run(battle + "wait 8\n" + string.Concat(Enumerable.Repeat("screen\nwait 0.5\n", 8)) + "wait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		var b = Task.Run(() => HostRun.Run(battle + "wait 14\n" + string.Concat(Enumerable.Repeat("screen\nwait 0.5\n", 8)) + "wait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
 		string outA = a.Result, outB = b.Result;
 		string nameA = outA.Split("[screen] text UIController/myName: ")[1].Split('\n')[0], nameB = outB.Split("[screen] text UIController/myName: ")[1].Split('\n')[0];
 		Assert.NotEqual(nameA, nameB);
@@ -23,6 +23,10 @@ public class RoomJobTests
 		Assert.Contains("[screen] text UIController/enemyName: " + nameA, outB);
 		Assert.Contains("[screen] text UIController/pvpLocalMoveText: 30\n", outB);
 		Assert.Contains("[screen] text UIController/pvpOppMoveText: 2", outB);
+		// Issue 20: both get the same start board, so each of A's three hinted swaps (each sent once its matches are done) is
+		// replayed on B's OpponentStage as a match, as on A's own board
+		Assert.Equal(4, outA.Split("SendPlayerState ").Length);
+		Assert.Equal(4, outB.Split("No More GetMatches or Destroy on bottom").Length);
 		// Issue 14 item 6: A's emote, sent as CG_GAME_CHAT_REQ and relayed, shows on B's side (ChatPopup.Recv)
 		Assert.Contains("[screen] text ChatPopup/Recv/Text: Hello there!", outB);
 	}
