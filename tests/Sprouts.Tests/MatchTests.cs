@@ -36,6 +36,8 @@ public class MatchTests
 		Assert.Contains("[screen] popups: ResultPvEPopup", output);
 		Assert.Contains("[screen] text ResultPvEPopup/Popup/WinStage/WinText: Stage clear!", output);
 		Assert.Contains("\"pveStage\":1,", account);
+		// Issue 19 item 1: back in the lobby the stage's star flies to the top bar before the name step
+		Assert.Contains("[screen] text UITopStar/gachaRemain: 1/10", output.Split("> press FTUEChangeName")[0]);
 		Assert.Contains("\"name\":\"Sprig\"", account);
 		Assert.Contains("[screen] text FTUEPopup/Part1/Step1/Chat: FTUE_LOBBY_1_1_1", output);
 		string lobby = Last(output);

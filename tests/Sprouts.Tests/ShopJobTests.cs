@@ -49,6 +49,8 @@ public class ShopJobTests
 		Assert.Contains("text LobbyStage/gachaButtons0/gachaRemain: Tap to unlock", Screen(output, 4));
 		Assert.Contains("text ChestInfoPopup/title: Wooden Chest", Screen(output, 3));
 		Assert.Contains("text ChestInfoPopup/unlockTime: 3 H", Screen(output, 3));
+		// Issue 19 item 2: the chest's drop rates (chests.json's rarity_0..2 of the Wooden Chest)
+		Assert.Contains("text ChestInfoPopup/Popup/chestDrop/tip/dropRate0: 70%\n[screen] text ChestInfoPopup/Popup/chestDrop/tip/dropRate1: 25%", Screen(output, 3));
 		Assert.Contains("text LobbyStage/gachaButtons0/gachaRemain: <size=40>Unlocks in</size>\\n<size=35>2 h 59 m</size>", Screen(output, 2));
 		Assert.Contains("text LobbyStage/gachaButtons1/gachaRemain: <color=#04FF6DFF>Open now</color>\\n<size=60>18<sprite", Screen(output, 2));
 		Assert.Matches("virtual_currency=gem, .*virtual_currency_amount=18, .*source=speedup, action=open_chest", output);
@@ -83,8 +85,11 @@ public class ShopJobTests
 
 		string file = Path.Combine(data, "api-server.json");
 		File.WriteAllText(file, File.ReadAllText(file).Replace("\"gems\":0,", "\"gems\":100,"));
-		output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\npress UIShopItem#0.OnPressed\npress ShopItemInfoPopup.OnBuyPressed\nwait 1\nscreen\n" + OpenChest
+		output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\npress UIShopItem#1.OnPressed\nwait 0.5\npress ShopItemInfoPopup.OnClosePressed\n"
+			+ "press UIShopItem#0.OnPressed\nwait 0.5\nscreen\npress ShopItemInfoPopup.OnBuyPressed\nwait 1\nscreen\n" + OpenChest
 			+ "press GachaPopup.OnClosePressed\nwait 0.5\nscreen\nquit\n", 120, "--data", data);
+		// Issue 19 item 2: the chest's info after the gold pack's (which hides the drop rates) shows the chest's rates
+		Assert.Contains("text ShopItemInfoPopup/dropRate/tip/dropRate0: 60%\n[screen] text ShopItemInfoPopup/dropRate/tip/dropRate1: 30%", Screen(output, 3));
 		Assert.Contains("text GachaStage/txtRemainging: Tap to open", Screen(output, 2));
 		string results = Screen(output, 1);
 		Assert.StartsWith("2.Lobby\n[screen] popups: GachaPopup\n", results);
