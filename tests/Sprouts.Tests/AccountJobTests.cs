@@ -24,9 +24,9 @@ public class AccountJobTests
 		string offline = HostRun.Run("wait 6\nscreen\npress GreetingPopup.OnClosePressed\npress UICheckInternet.OnPlayOnlinePressed\nwait 1\nscreen\nquit\n",
 			120, "--data", data, "--no-servers");
 		Assert.Contains("Login ERR_NETWORK", offline);
-		Assert.Contains("[screen] scene: 2.Lobby\n[screen] popups: GreetingPopup\n", offline.Replace("\r", ""));
+		Assert.Contains("[screen] scene: 2.Lobby\n[screen] popups: \n", offline.Replace("\r", ""));
 		Assert.Contains("[screen] text LobbyStage/userName: Sprout1001", offline);
-		Assert.Contains("[screen] text LobbyStage/nextPvEStage: Stage 21", offline);
+		Assert.Contains("[screen] text LobbyStage/nextPvEStage: Coming soon", offline);
 		string retry = LastScreen(offline);
 		Assert.Contains("[screen] popups: WarningPopup\n", retry.Replace("\r", ""));
 		Assert.Contains("[screen] text WarningPopup/title: Connection error", retry);
@@ -65,15 +65,15 @@ public class AccountJobTests
 		string[] screens = output.Split("[screen] scene:");
 		string before = screens[screens.Length - 4], after = screens[screens.Length - 3], login = screens[screens.Length - 2], lobby = screens[screens.Length - 1];
 		foreach (string s in new[] { "toggle SettingPopup/musicToggle: on", "toggle SettingPopup/sfxToggle: on", "text SettingPopup/language: English",
-			"text LobbyStage/nextPvEStage: Stage 21", "text UICreatures/tfTexts/count: 0/2" })
+			"text LobbyStage/nextPvEStage: Coming soon", "text UICreatures/tfTexts/count: 0/2" })
 			Assert.Contains("[screen] " + s, before);
-		foreach (string s in new[] { "toggle SettingPopup/musicToggle: off", "toggle SettingPopup/sfxToggle: off", "text SettingPopup/language: Français",
-			"text LobbyStage/nextPvEStage: Niveau 21" })
+		foreach (string s in new[] { "toggle SettingPopup/musicToggle: off", "toggle SettingPopup/sfxToggle: off", "text SettingPopup/language: Français" })
 			Assert.Contains("[screen] " + s, after);
 		Assert.Contains("Unlocked all creatures successfully", output);
 		Assert.StartsWith(" 1.Login", login);
 		Assert.StartsWith(" 2.Lobby", lobby);
-		Assert.Equal(6, lobby.Split("[screen] text UICreatures/tfTexts/count: 1/2").Length - 1);
+		Assert.Equal(5, lobby.Split("[screen] text UICreatures/tfTexts/count: 1/2").Length - 1);
+		Assert.Contains("[screen] text UICreatures/tfTexts/count: 2/2", lobby);
 
 		string next = HostRun.Run("wait 6\nscreen\nquit\n", 120, "--data", data);
 		Assert.Matches(@"User ID = 1002\s", next);

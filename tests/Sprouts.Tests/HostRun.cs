@@ -42,12 +42,12 @@ public static class HostRun
 		return output + err.Result;
 	}
 
-	// A fresh data folder with an account taken to the lobby, then its account on the API server (the saved state) changed, for
-	// the runs that follow; where the game has no way to get there in a test's time.
-	public static string LobbyAccount(Action<JsonNode> change)
+	// A fresh data folder with an account taken to the lobby (by LobbyTests.ToLobby, or the script given), then its account on the API
+	// server (the saved state) changed, for the runs that follow; where the game has no way to get there in a test's time.
+	public static string LobbyAccount(Action<JsonNode> change, string toLobby = LobbyTests.ToLobby)
 	{
 		string data = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
-		Run(LobbyTests.ToLobby + "quit\n", 120, "--data", data);
+		Run(toLobby + "quit\n", 120, "--data", data);
 		string file = Path.Combine(data, "api-server.json");
 		JsonNode state = JsonNode.Parse(File.ReadAllText(file));
 		change(state["accounts"]["1001"]);

@@ -91,9 +91,28 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/lifeStatus: 5", lobby);
 	}
 
+	// Issue 21: an account at stage 19 (the server's saved state set so, standing in for stages 11-19) wins stage 20, the second
+	// map's last, by play; back in the lobby, the new creature shown, the stage-20 tutorial takes it through its six steps (a tap
+	// completes a step's text, the next closes it), the sixth pressing the battle button, into the first qualifying round.
+	[Fact]
+	public void StageTwentyWonLeadsTheLobbyTutorialIntoTheQualifyRound()
+	{
+		string data = HostRun.LobbyAccount(account => account["pveStage"] = 19, QuitTutorial);
+		string output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\n" + StartStage + Moves(14) + "wait 40\nscreen\npress ResultPvEPopup.OnNextPressed\nwait 12\n"
+			+ "press LobbyNewCreaturePopup.OnTabPressed\nwait 1\npress LobbyNewCreaturePopup.OnTabPressed\nwait 3\nscreen\n" + Repeat("press FTUEStep.OnContinued\nwait 1\n", 12)
+			+ "wait 14\nscreen\nquit\n", 400, "--data", data);
+		string[] screens = output.Split("[screen] scene: ");
+		Assert.Contains("[screen] popups: ResultPvEPopup", screens[screens.Length - 3]);
+		Assert.Contains("[screen] text ResultPvEPopup/title: Forest 20", screens[screens.Length - 3]);
+		Assert.Contains("[screen] text FTUEPopup/Part20/Step1/Chat: FTUE_LOBBY_20_1", screens[screens.Length - 2]);
+		Assert.Contains("\"pveStage\":20,", File.ReadAllText(Path.Combine(data, "api-server.json")));
+		Assert.StartsWith("3.Play", screens[screens.Length - 1]);
+		Assert.Contains("funnel_step=arena_qr1_start", output);
+	}
+
 	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
-	// shows the qualifier progress (wins of 5). The first round is passed by the game's own test tool (PvPTools), as the stage-20
-	// lobby tutorial that unlocks the duel isn't in the scene table.
+	// shows the qualifier progress (wins of 5). The first round is passed by the game's own test tool (PvPTools); the way into it
+	// by play is StageTwentyWonLeadsTheLobbyTutorialIntoTheQualifyRound.
 	[Fact]
 	public void QualifyRoundIsPlayedAgainstTheAI()
 	{

@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Issue 13 items 7-9, from the lobby LobbyTests.ToLobby reaches (305 gold, 20 gems, 5 hearts, 20 stars).
+// Issue 13 items 7-9, from the lobby LobbyTests.ToLobby reaches (545 gold, 20 gems, 5 hearts, 20 stars).
 public class ShopJobTests
 {
 	const string Lobby = LobbyTests.ToLobby + "press GreetingPopup.OnClosePressed\n";
@@ -43,7 +43,7 @@ public class ShopJobTests
 			+ "press PvPTools.OnResultPvP\nwait 3\nscreen\npress UIGachaButton#1.OnGachaPressed\nwait 0.5\npress ChestInfoPopup.OnOpenPressed\nwait 1\n" + OpenChest
 			+ "press GachaPopup.OnClosePressed\nwait 0.5\nscreen\nquit\n", 180, "--data", data);
 		Assert.Contains("popups: GachaPopup\n", Screen(output, 6));
-		Assert.Contains("text UITopGold/userGold: " + (305 + Reward(Screen(output, 6), "Gold")), Screen(output, 5));
+		Assert.Contains("text UITopGold/userGold: " + (545 + Reward(Screen(output, 6), "Gold")), Screen(output, 5));
 		int gems = 20 + Reward(Screen(output, 6), "Gem");
 		Assert.Contains("text UITopGem/userGem: " + gems, Screen(output, 5));
 		Assert.Contains("text LobbyStage/gachaButtons0/gachaRemain: Tap to unlock", Screen(output, 4));
@@ -81,7 +81,7 @@ public class ShopJobTests
 			+ "[screen] text ShopItemInfoPopup/price: 30<sprite name=gem>", Screen(output, 2));
 		Assert.Contains("text WarningPopup/msg: Not enough gems.", Screen(output, 1));
 		Assert.Contains("text UITopGem/userGem: 20", Screen(output, 1));
-		Assert.Contains("text UITopGold/userGold: 805\n[screen] text UITopGem/userGem: 0", Screen(output));
+		Assert.Contains("text UITopGold/userGold: 1,045\n[screen] text UITopGem/userGem: 0", Screen(output));
 
 		string file = Path.Combine(data, "api-server.json");
 		File.WriteAllText(file, File.ReadAllText(file).Replace("\"gems\":0,", "\"gems\":100,"));
@@ -93,7 +93,7 @@ public class ShopJobTests
 		Assert.Contains("text GachaStage/txtRemainging: Tap to open", Screen(output, 2));
 		string results = Screen(output, 1);
 		Assert.StartsWith("2.Lobby\n[screen] popups: GachaPopup\n", results);
-		Assert.Contains("text UITopGold/userGold: " + (805 + Reward(results, "Gold")) + "\n[screen] text UITopGem/userGem: " + (70 + Reward(results, "Gem")), Screen(output));
+		Assert.Contains("text UITopGold/userGold: " + (1045 + Reward(results, "Gold")).ToString("#,0") + "\n[screen] text UITopGem/userGem: " + (70 + Reward(results, "Gem")), Screen(output));
 	}
 
 	// Item 9: a stage from the lobby left once engaged (the tutorial's steps played) costs its heart; the refill buys it back for 20 gems.

@@ -12,7 +12,7 @@ public class StoreJobTests
 			+ "press LobbyStage.OnStarterPackPressed\nwait 0.5\npress PackagePopup.OnBuyPressed\nwait 1\nscreen\nquit\n").Split("> screen\n");
 		Assert.Contains("Purchase declined (unpaid): com.belsalin.sprouts.gem_small", screens[0]);
 		Assert.Contains("Purchase declined (unpaid): com.belsalin.sprouts.starter1", screens[1]);
-		Assert.Contains("[screen] popups: WarningPopup, PackagePopup, GreetingPopup", screens[2]);
+		Assert.Contains("[screen] popups: WarningPopup, PackagePopup\n", screens[2]);
 		Assert.Contains("[screen] text PackagePopup/price: $4.99", screens[2]);
 		Assert.Contains("[screen] text PackagePopup/discout: 70%\n", screens[2]);
 		for (int i = 1; i < 3; i++)
@@ -42,7 +42,7 @@ public class StoreJobTests
 		{
 			Assert.Contains("[screen] scene: 2.Lobby", screen);
 			Assert.Contains("[screen] text LobbyStage/userName: Sprout1001", screen);
-			Assert.Contains("[screen] text LobbyStage/nextPvEStage: Stage 21", screen);
+			Assert.Contains("[screen] text LobbyStage/nextPvEStage: Coming soon", screen);
 		}
 	}
 }

@@ -5,8 +5,9 @@ using Xunit;
 // Issue 13 items 5, 6 and 13 from the lobby by the game's own entries: the team, creature upgrades, arena tiers and the profile.
 public class TeamJobTests
 {
-	// The lobby with the greeting closed. The collection (UICreatureItem#n) lists the owned creatures last-owned first, then the others:
-	// Owl (stage 5's reward), Axolotl, Giraffe, Llama, Fox, Mole; the team (UITeamSlot#n) is Llama, Giraffe, Axolotl.
+	// The lobby at stage 20, its tutorial's first step where the greeting would be. The collection (UICreatureItem#n) lists the
+	// owned creatures last-owned first, then the others: Owl (stage 5's and stage 20's reward), Fox (stage 15's), Axolotl, Giraffe,
+	// Llama, Mole; the team (UITeamSlot#n) is Llama, Giraffe, Axolotl.
 	const string Lobby = LobbyTests.ToLobby + "press GreetingPopup.OnClosePressed\n";
 
 	// The screens a run printed, in order.
@@ -28,7 +29,7 @@ public class TeamJobTests
 		string[] s = Screens(Lobby
 			+ "press UITeamSlot#0.OnPressed\npress ContextMenuPopup.OnSwapPressed\nscreen\npress UICreatureItem#0.OnPressed\nwait 1\nscreen\n"
 			+ "press UITeamSlot#1.OnPressed\npress ContextMenuPopup.OnSwapPressed\npress UITeamSlot#2.OnPressed\nwait 1\nscreen\n"
-			+ "press UICreatureItem#3.OnPressed\nscreen\npress ContextMenuPopup.OnSwapPressed\npress UITeamSlot#2.OnPressed\nwait 1\nscreen\n"
+			+ "press UICreatureItem#4.OnPressed\nscreen\npress ContextMenuPopup.OnSwapPressed\npress UITeamSlot#2.OnPressed\nwait 1\nscreen\n"
 			+ "press LobbyStage.OnSettingPressed\npress SettingPopup.OnCompletePvEFTUEPressed\nwait 8\nscreen\n");
 		string team = @"UIMyTeam/myTeams\d/title: (\w+)";
 		Assert.Contains("popups: SwapModePopup\n", s[0]);
@@ -36,7 +37,7 @@ public class TeamJobTests
 		Assert.Equal(new[] { "Owl", "Axolotl", "Giraffe" }, All(s[2], team));
 		Assert.Contains("ContextMenuPopup/swapText: Equip", s[3]);
 		Assert.Equal(new[] { "Owl", "Axolotl", "Llama" }, All(s[4], team));
-		Assert.Contains("popups: GreetingPopup\n", s[5]);
+		Assert.Contains("FTUEPopup/Part20/Step1/Chat: FTUE_LOBBY_20_1\n", s[5]);
 		Assert.Equal(new[] { "Owl", "Axolotl", "Llama" }, All(s[5], team));
 	}
 
