@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The match ("3.Play"). The player closes each tutorial step as it shows, and swaps the gems the game's own hint gives
@@ -108,6 +109,25 @@ public class MatchTests
 		Assert.Contains("\"pveStage\":20,", File.ReadAllText(Path.Combine(data, "api-server.json")));
 		Assert.StartsWith("3.Play", screens[screens.Length - 1]);
 		Assert.Contains("funnel_step=arena_qr1_start", output);
+	}
+
+	// Issue 24: an account at stage 9 plays Plains 10, the timed boss duel (about 90 s), to its end (hint swaps, each ability tapped,
+	// then the time runs out): one result, the one the last scores sent give (ahead: the stage won and sent; behind: TryAgain, the account stays at stage 9).
+	[Fact]
+	public void BossStageEndsWithTheResultItsScoresGive()
+	{
+		string data = HostRun.LobbyAccount(account => account["pveStage"] = 9, QuitTutorial);
+		string output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\n" + StartStage
+			+ Repeat(Moves(1) + "press PowerUpItem#0.OnUsePressed\npress PowerUpItem#1.OnUsePressed\npress PowerUpItem#2.OnUsePressed\n", 18)
+			+ "wait 60\nscreen\nquit\n", 400, "--data", data);
+		Assert.Equal(2, output.Split("_GC_PLAYER_WIN_NOTI").Length);
+		int player = int.Parse(Regex.Matches(output, @"SendPlayerState (\d+),").Last().Groups[1].Value);
+		int ai = int.Parse(Regex.Matches(output, @"SendPlayerStateAI (\d+),").Last().Groups[1].Value);
+		string last = Last(output);
+		bool won = player >= ai; // a tie goes to the lower character id, the player's
+		Assert.Contains("[screen] text ResultPvEPopup/title: Plains 10", last);
+		Assert.Contains(won ? "[screen] text ResultPvEPopup/Popup/WinStage/" : "[screen] text ResultPvEPopup/Popup/TryAgain/", last);
+		Assert.Contains(won ? "\"pveStage\":10," : "\"pveStage\":9,", File.ReadAllText(Path.Combine(data, "api-server.json")));
 	}
 
 	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby

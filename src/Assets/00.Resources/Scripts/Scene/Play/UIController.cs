@@ -721,7 +721,7 @@ public class UIController : SceneSingleton<UIController>
 			_timerWarning = true;
 		}
 		
-		if( ZenbeVik.LimitType == LIMIT_TYPE.TIME )
+		if( ZenbeVik.LimitType == LIMIT_TYPE.TIME && ZenbeVik.IsSeeSawDuel == false )
 		{
 			if( SceneSingleton<PlayStage>.Instance.IsLevelCompleted() )
 			{
