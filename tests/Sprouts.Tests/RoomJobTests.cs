@@ -6,7 +6,9 @@ using Xunit;
 // same "map"), press battle together and are paired in one room by the PvP server.
 public class RoomJobTests
 {
-	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 0.6\npress PlayStage.hintAction.DoSwap\nwait 3.4\n", 3));
+	// Each swap 3 s after the hint is asked for and 7 s after the last: the game's own hint (set once the match has started, or the last
+	// swap's matches are done) is ready before it.
+	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 3\npress PlayStage.hintAction.DoSwap\nwait 4\n", 3));
 
 	// Issue 14 items 5 and 6: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
 	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
@@ -15,7 +17,7 @@ public class RoomJobTests
 	{
 		string api = World.FreePort().ToString(), pvp = World.FreePort().ToString(), battle = PvPJobTests.Qualified + "press LobbyStage.OnBattlePressed\nwait 14\n";
 		var a = Task.Run(() => HostRun.Run(battle + Moves + "wait 1\nscreen\nwait 2\npress UIController.OnChatPressed\nwait 0.3\npress ChatPopup.OnChatPressed 4\nwait 6\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
-		var b = Task.Run(() => HostRun.Run(battle + "wait 14\n" + string.Concat(Enumerable.Repeat("screen\nwait 0.5\n", 8)) + "wait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
+		var b = Task.Run(() => HostRun.Run(battle + "wait 23\n" + string.Concat(Enumerable.Repeat("screen\nwait 0.5\n", 8)) + "wait 3\nquit\n", 200, "--api-port", api, "--pvp-port", pvp));
 		string outA = a.Result, outB = b.Result;
 		string nameA = outA.Split("[screen] text UIController/myName: ")[1].Split('\n')[0], nameB = outB.Split("[screen] text UIController/myName: ")[1].Split('\n')[0];
 		Assert.NotEqual(nameA, nameB);
