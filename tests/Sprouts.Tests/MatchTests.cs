@@ -14,7 +14,7 @@ public class MatchTests
 	static string Repeat(string s, int n) { return string.Concat(Enumerable.Repeat(s, n)); }
 
 	// Each swap 3 s after the hint is asked for and 7 s after the last, so that the game's own hint is ready before it.
-	static string Moves(int n) { return Repeat("press PlayStage.TestCheckHint\nwait 3\npress PlayStage.hintAction.DoSwap\nwait 4\n", n); }
+	internal static string Moves(int n) { return Repeat("press PlayStage.TestCheckHint\nwait 3\npress PlayStage.hintAction.DoSwap\nwait 4\n", n); }
 
 	static string Play(string script, out string account)
 	{

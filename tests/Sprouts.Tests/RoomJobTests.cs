@@ -6,9 +6,7 @@ using Xunit;
 // same "map"), press battle together and are paired in one room by the PvP server.
 public class RoomJobTests
 {
-	// Each swap 3 s after the hint is asked for and 7 s after the last: the game's own hint (set once the match has started, or the last
-	// swap's matches are done) is ready before it.
-	static readonly string Moves = string.Concat(Enumerable.Repeat("press PlayStage.TestCheckHint\nwait 3\npress PlayStage.hintAction.DoSwap\nwait 4\n", 3));
+	static readonly string Moves = MatchTests.Moves(3);
 
 	// Issue 14 items 5 and 6: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
 	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
