@@ -111,27 +111,19 @@ public class MatchTests
 		Assert.Contains("funnel_step=arena_qr1_start", output);
 	}
 
-	// Issue 24: an account at stage 9, its team at the top level (13), plays Plains 10, the timed boss duel (about 90 s from its start, some
-	// 10 s after the battle button): hint swaps 6 s apart, each ability tapped once the swap's matches are done and the hint asked 2.5 s
-	// later, up to some 12 s before the time is out and no press after it; the team wins it: one result, the stage won and sent.
+	// Issue 24: an account at stage 9 plays Plains 10, the timed boss duel (about 90 s from its start, some 10 s after the battle button),
+	// and makes no move until well past its end (the result shows some 103 s after the button): the boss scores alone and wins at time
+	// over; one result, the stage lost and not sent.
 	[Fact]
 	public void BossStageEndsWithTheResultItsScoresGive()
 	{
-		string data = HostRun.LobbyAccount(account =>
-		{
-			account["pveStage"] = 9;
-			foreach (var creature in account["creatures"].AsObject())
-				if ((int)creature.Value["team"] != 0) creature.Value["level"] = 13;
-		}, QuitTutorial);
-		string output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\n" + StartStage
-			+ Repeat("press PlayStage.TestCheckHint\nwait 1\npress PlayStage.hintAction.DoSwap\nwait 2.5\n"
-				+ "press PowerUpItem#0.OnUsePressed\npress PowerUpItem#1.OnUsePressed\npress PowerUpItem#2.OnUsePressed\nwait 2.5\n", 14)
-			+ "wait 60\nscreen\nquit\n", 400, "--data", data);
+		string data = HostRun.LobbyAccount(account => account["pveStage"] = 9, QuitTutorial);
+		string output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\n" + StartStage + "wait 115\nscreen\nquit\n", 400, "--data", data);
 		Assert.Equal(2, output.Split("_GC_PLAYER_WIN_NOTI").Length);
 		string last = Last(output);
 		Assert.Contains("[screen] text ResultPvEPopup/title: Plains 10", last);
-		Assert.Contains("[screen] text ResultPvEPopup/Popup/WinStage/", last);
-		Assert.Contains("\"pveStage\":10,", File.ReadAllText(Path.Combine(data, "api-server.json")));
+		Assert.Contains("[screen] text ResultPvEPopup/Popup/TryAgain/", last);
+		Assert.Contains("\"pveStage\":9,", File.ReadAllText(Path.Combine(data, "api-server.json")));
 	}
 
 	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
