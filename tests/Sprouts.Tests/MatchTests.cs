@@ -128,12 +128,13 @@ public class MatchTests
 
 	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
 	// shows the qualifier progress (wins of 5). The first round is passed by the game's own test tool (PvPTools); the way into it
-	// by play is StageTwentyWonLeadsTheLobbyTutorialIntoTheQualifyRound.
+	// by play is StageTwentyWonLeadsTheLobbyTutorialIntoTheQualifyRound. The moves stop before the duel's end (the last swap some 80 s
+	// after the battle press, the duel over at its clock some 102 s after it); nothing is pressed until the result screen.
 	[Fact]
 	public void QualifyRoundIsPlayedAgainstTheAI()
 	{
-		string output = Play(LobbyTests.ToLobby + "press PvPTools.OnResultPvP\nwait 3\npress LobbyStage.OnBattlePressed\nwait 14\nscreen\n" + Moves(14)
-			+ "wait 20\nscreen\npress ResultWinPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
+		string output = Play(LobbyTests.ToLobby + "press PvPTools.OnResultPvP\nwait 3\npress LobbyStage.OnBattlePressed\nwait 14\nscreen\n" + Moves(10)
+			+ "wait 50\nscreen\npress ResultWinPopup.OnLobbyPressed\nwait 8\nscreen\n", out string account);
 		Assert.Contains("[screen] text UIController/enemyName: ", output);
 		Assert.Contains("[screen] popups: ResultWinPopup", output);
 		Assert.Contains("[screen] text ResultWinPopup/matchDurationText: Time: ", output);
