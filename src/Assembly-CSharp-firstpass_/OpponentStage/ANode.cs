@@ -35,7 +35,7 @@ public class ANode : MonoBehaviour
 	}
 	public void AddSourcePath(List<ANode> newSourcePath)
 	{
-		if(newSourcePath.Count > 0 && sourcePath[sourcePath.Count-1] == newSourcePath[0])
+		if(newSourcePath.Count > 0 && sourcePath.Count > 0 && sourcePath[sourcePath.Count-1] == newSourcePath[0])
 		{
 			sourcePath.RemoveAt(sourcePath.Count - 1);
 		}
