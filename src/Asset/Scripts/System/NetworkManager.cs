@@ -467,7 +467,8 @@ public class NetworkManager : Singleton<NetworkManager>
 
         _nSendPacketSize += packet.GetPacketSize();
 
-        _tcpSocket.SendPacket(packet);
+        if (_tcpSocket != null)
+            _tcpSocket.SendPacket(packet);
 
         if (packet.GetSelfDispose() == false)
             packet.Dispose();
@@ -746,7 +747,7 @@ public class NetworkSender
         if (ZenbeVik.IsSinglePlay)
         {
             var packet = new GC_BreakSingleItemNoti();
-            packet.charId = Node.AI;
+            packet.charId = (ushort)PlayStage.Instance.LocalCharId;
             packet.i = i;
             packet.j = j;
 
