@@ -444,17 +444,24 @@ public class LobbyStage : SceneSingleton<LobbyStage>
             PvPResults uncommited = AccountManager.CurrentUser.UnCommitedPvPResults;
             if(uncommited.List.Count > 0) {
                 var failList = new List<PvPResult>();
+                var committedList = new List<PvPResult>();
 
                 for(int i = 0; i < uncommited.List.Count; ++i) {
                     var result = uncommited.List[i];
 
                     ApiSender.Instance.P_USER_FINISH_PVP_STAGE(result.win, true, result.getDiamond, result.getStar, result.getMedal, (JSONObject recv) => {
-                        if((int) recv["errno"].n != 0) {
-                            failList.Add(result);
+                        if((int) recv["errno"].n == 0) {
+                            committedList.Add(result);
                         }
                     });
 
                     yield return new WaitForSeconds(1);
+                }
+
+                for(int i = 0; i < uncommited.List.Count; ++i) {
+                    if(!committedList.Contains(uncommited.List[i])) {
+                        failList.Add(uncommited.List[i]);
+                    }
                 }
 
                 uncommited.List = failList;
