@@ -65,6 +65,8 @@ public class CurrencyPopup : BasePopup<CurrencyPopup>
 			ClosePopup();
 			return;
 		}
+		OnPopupConfirm callback = _confirmCallback;
+		_confirmCallback = null;
 		BasePopup<LoadingPopup>.Open();
 		Singleton<ApiSender>.Instance.P_USER_EXCHANGE_DIAMOND_TO_GOLD(_demandGold, delegate(JSONObject recv)
 		{
@@ -72,7 +74,7 @@ public class CurrencyPopup : BasePopup<CurrencyPopup>
 			int num = (int)recv["errno"].n;
 			if (num == 0)
 			{
-				_confirmCallback(confirm: true);
+				callback(confirm: true);
 			}
 			else if (num == -2005)
 			{
