@@ -235,7 +235,7 @@ public class DailySpinPopup : BasePopup<DailySpinPopup>
 			TimeSpan dateTime = adViewAvailableTime - DateTime.UtcNow;
 			TimeSpan dateTime2 = adViewAvailableTime - DateTime.UtcNow;
 			int num2 = dateTime2.Seconds;
-			remainTime.text = string.Concat(dateTime.Minutes, " ", _minText, " ", num2.ToString("d2"), " ", _secText);
+			remainTime.text = string.Concat((int)dateTime.TotalMinutes, " ", _minText, " ", num2.ToString("d2"), " ", _secText);
 		}
 		else
 		{
