@@ -255,7 +255,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
                 UserCreature userCreature = AccountManager.CurrentUser.GetCreature(PvEData.Current.item_rewards[i].creature);
                 if(_bOfflineWin == true)
                 {
-                    AccountManager.CurrentUser.AddCreature(userCreature.name, count);
+                    AccountManager.CurrentUser.AddCreature(PvEData.Current.item_rewards[i].creature, count);
                 }
 
                 // 도감에 이 생물이 한번도 등록이 안된 상태에서 처음으로 얻은 경우
