@@ -147,6 +147,7 @@ public class SwapModePopup : BasePopup<SwapModePopup>
 
         UICreatureItem.Selected = null;
 
-        SceneSingleton<UITeamScroll>.Instance.goArrows.SetActive(false);
+        if (SceneSingleton<UITeamScroll>.Instance != null)
+            SceneSingleton<UITeamScroll>.Instance.goArrows.SetActive(false);
     }
 }
