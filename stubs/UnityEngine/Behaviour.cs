@@ -48,6 +48,7 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(IEnumerator routine) { Player.StopCoroutines(this, c => c.m_Routine == routine); }
+		public void StopCoroutine(Coroutine routine) { Player.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Player.StopCoroutines(this, c => c.m_MethodName == methodName); }
 		public void StopAllCoroutines() { Player.StopCoroutines(this, c => true); }
 

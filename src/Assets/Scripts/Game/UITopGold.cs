@@ -14,6 +14,7 @@ public class UITopGold : SceneSingleton<UITopGold>
     public Animator animIcon;
 
     int _currentGold = 0;
+    Coroutine _runAmount;
 
     protected override void OnInit(){
         Invoke("Reload", 0.01f);
@@ -38,11 +39,13 @@ public class UITopGold : SceneSingleton<UITopGold>
 
     public void AddGold(int nAddGold)
     {
-        StartCoroutine(RunAmount(_currentGold, _currentGold + nAddGold, 1f));
+        if (_runAmount != null) StopCoroutine(_runAmount);
+        _runAmount = StartCoroutine(RunAmount(_currentGold, _currentGold + nAddGold, 1f));
     }
 
 	IEnumerator RunAmount(int start, int end, float duration)
 	{
+		_currentGold = end;
 		float diff = (float)(end - start);
 		float i=0.0f;
 		float step = 1.0f/duration;
