@@ -15,6 +15,7 @@ public class UITopMedal : SceneSingleton<UITopMedal>
     public Animator animIcon;
 
     int _currentMedal = 0;
+    Coroutine _runAmount;
 
 
 
@@ -41,7 +42,13 @@ public class UITopMedal : SceneSingleton<UITopMedal>
 
     public void AddMedal(int nAddMedal)
     {
-        StartCoroutine(RunAmount(_currentMedal, _currentMedal + nAddMedal, 1f));
+        if (_runAmount != null)
+        {
+            StopCoroutine(_runAmount);
+        }
+        int startMedal = _currentMedal;
+        _currentMedal += nAddMedal;
+        _runAmount = StartCoroutine(RunAmount(startMedal, _currentMedal, 1f));
 
         GameObject objChild = Util.AddChild(tfIcon.gameObject, Resources.Load<GameObject>("Prefabs/UI/MedalText"));
         TextMeshProUGUI addMedalText = objChild.GetComponent<TextMeshProUGUI>();
@@ -89,7 +96,7 @@ public class UITopMedal : SceneSingleton<UITopMedal>
                 tierIcon.sprite = sprite.sprite;
                 tierIcon.transform.DOScale(1f, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
                 {
-                    animIcon.enabled = false;
+                    animIcon.enabled = true;
                 });
             });
             AccountManager.CurrentUser.hasChangedPvP = false;
