@@ -402,8 +402,10 @@ public class Item : MonoBehaviour
         _fxZapGem = UnityPooler.GameObjectPool.Get(Resources.Load<GameObject>("Effects/Explosion/fx_gem_zapped"));
         _fxZapGem.transform.position = transform.position;
         var ps = _fxZapGem.GetComponent<ParticleSystem>();
-        var minMax = ps.main.startColor;
+        var main = ps.main;
+        var minMax = main.startColor;
         minMax.color = Configure.ItemToTimerColor(color);
+        main.startColor = minMax;
 
         SceneSingleton<PlayStage>.Instance.AddZap(this);
     }
@@ -1540,7 +1542,8 @@ public class Item : MonoBehaviour
 
             foreach (var f in ps)
             {
-                var minmax = f.main.startColor;
+                var main = f.main;
+                var minmax = main.startColor;
                 Color32 c = (Color32)minmax.color;
 
                 switch (color)
@@ -1573,6 +1576,7 @@ public class Item : MonoBehaviour
                         minmax.color = new Color32(255, 255, 255, c.a);
                         break;
                 }
+                main.startColor = minmax;
             }
 
             go.transform.position = node.itemPosition;
@@ -1677,7 +1681,8 @@ public class Item : MonoBehaviour
                         break;
                     }
 
-                    var minmax = p.main.startColor;
+                    var main = p.main;
+                    var minmax = main.startColor;
                     Color32 c = (Color32)minmax.color;
 
                     switch (powerupColor)
@@ -1710,6 +1715,7 @@ public class Item : MonoBehaviour
                             minmax.color = new Color32(255, 255, 255, c.a);
                             break;
                     }
+                    main.startColor = minmax;
                 }
             }
             go.transform.position = transform.position;
