@@ -39,6 +39,19 @@ public class DailyJobTests
 		Assert.Matches(@"LobbyStage/dailySpinText: 9 m \d\d s", s[3]);
 	}
 
+	// A chest left before its last reward, then a spin: the wheel's gold is credited and no chest opens.
+	// With the server's draws seeded, the wheel stops on 300 gold.
+	[Fact]
+	public void DailySpinAfterAChestLeftEarlyCreditsItsGold()
+	{
+		string[] s = Screens(HostRun.Run(new Dictionary<string, string> { { "SPROUTS_API_SEED", "1" } }, Lobby + "press UITopStar.OnGachaPressed\nwait 1.5\n"
+			+ "press GachaStage.chestButton.OnMouseUp\nwait 1.5\npress GachaPopup.OnClosePressed\nwait 1\npress LobbyStage.OnDailySpinPressed\nwait 0.5\nscreen\n"
+			+ "press DailySpinPopup.OnStartPressed\nwait 12\nscreen\nquit\n"));
+		Assert.Contains("GachaStage/txtRemainging: x3 rewards left", s[0]);
+		Assert.Equal(300, Number(s[1], "UITopGold/userGold") - Number(s[0], "UITopGold/userGold"));
+		Assert.DoesNotContain("GachaStage/txtRemainging: Tap to open", s[1]);
+	}
+
 	// Issue 13 item 11: the daily quests: the list; "Open 2 chests" (quest 114, counted by QuestManager.Complete when the lobby's
 	// star chest opens) can't be claimed until done, then USER_SET_DAILY_QUEST_CLAIM pays its gems and leaves an empty slot
 	// with the time to the next quest; forfeiting asks in ConfirmPopup, then USER_SET_DAILY_QUEST_FORFEIT drops the quest.

@@ -151,6 +151,9 @@ public class AccountManager : Singleton<AccountManager> {
         }
         else {
             Debug.Log("User cancelled login");
+            if (_loginFbCallback != null) {
+                _loginFbCallback(false);
+            }
         }
     }
 
@@ -316,7 +319,7 @@ public class AccountManager : Singleton<AccountManager> {
             Debug.Log(string.Format("{0} has failed to authenticate : {1} code:({2})", _currentUser.AccountSN, res.szSvrMsg, res.kReturnCode));
         }
         if (_authCallback != null) {
-            _authCallback(true);
+            _authCallback(res.kReturnCode == (int)ReturnCode.CC_RETURN_SIGNIN || res.kReturnCode == (int)ReturnCode.CC_RETURN_RECONNECT);
             _authCallback = null;
         }
     }
@@ -1633,6 +1636,10 @@ public class AccountManager : Singleton<AccountManager> {
 
         if (info == null)
             return;
+
+        _currentUser.openGachaCreatures.Clear();
+        _currentUser.openGachaGem = 0;
+        _currentUser.openGachaGold = 0;
 
         for (int i = 0; i < info.list.Count; i++) {
             JSONObject data = info[i];
