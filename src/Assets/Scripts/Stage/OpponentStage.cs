@@ -151,7 +151,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
         }
         if (state == GAME_STATE.WAITING_AI_SWAP)
         {
-            StartCoroutine(CheckAI());
+            StartCoroutine("CheckAI");
         }
 
         return true;
@@ -167,7 +167,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
         if (state == GAME_STATE.WAITING_USER_SWAP)
         {
             state = GAME_STATE.WAITING_AI_SWAP;
-            StartCoroutine(CheckAI());
+            StartCoroutine("CheckAI");
         }
     }
 
@@ -681,7 +681,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
         SendColorScore();
 
         if (state == GAME_STATE.WAITING_AI_SWAP)
-            StartCoroutine(CheckAI());
+            StartCoroutine("CheckAI");
 
         if (ZenbeVik.IsSinglePlay ||
             ZenbeVik.WithAI)
@@ -709,7 +709,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
         if (zapped != null)
         {
-            StopCoroutine(CheckAI());
+            StopCoroutine("CheckAI");
             return true;
         }
         return false;
@@ -717,7 +717,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
     void Drop()
     {
-        StopCoroutine(CheckAI());
+        StopCoroutine("CheckAI");
 
         SetDropTargets();
         GenerateNewItems();
