@@ -120,8 +120,8 @@ public class UIIntroTeamSlot : MonoBehaviour
             LeanTween.rotateAroundLocal(_creatureCoins[0].gameObject, Vector3.forward, -30f, .1f).setOnComplete(() =>
             {
                 LeanTween.rotateAroundLocal(_creatureCoins[0].gameObject, Vector3.forward, 1290f, 0.5f).setEaseOutQuad();
-                LeanTween.scale(levels[0].gameObject, Vector3.one, 0.3f).setEaseOutBack().setDelay(0.5f);
-                LeanTween.scale(affinities[0].gameObject, Vector3.one, 0.3f).setEaseOutBack().setDelay(0.5f);
+                LeanTween.scale(levels[_userCreatures.Count == 1 ? 1 : 0].gameObject, Vector3.one, 0.3f).setEaseOutBack().setDelay(0.5f);
+                LeanTween.scale(affinities[_userCreatures.Count == 1 ? 1 : 0].gameObject, Vector3.one, 0.3f).setEaseOutBack().setDelay(0.5f);
                 _powerupIcon[0].Grow(1.0f, 0.3f, Ease.OutBack, 0.5f);
             });            
         }
