@@ -105,7 +105,7 @@ public class UIPlayTeamSlot : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         {
             txtHP.text = string.Format("x{0}", _currentHP);
             txtHP.color = Color.white;
-            _hpTween = txtHP.DOColor(new Color(1.0f, 0.55f, 0.48f), 0.5f).SetLoops(-1, LoopType.Yoyo).id;
+            _hpTween = txtHP.DOColor(new Color(1.0f, 0.55f, 0.48f), 0.5f).SetLoops(-1, LoopType.Yoyo).SetId(this).id;
         }
         else
         {
