@@ -1,4 +1,4 @@
-// Stand-in for DOTween's TweenSettingsExtensions and TweenExtensions: the chained settings and Kill/IsActive on a tween.
+// Stand-in for DOTween's TweenSettingsExtensions and TweenExtensions: the chained settings and Kill/IsActive/IsPlaying on a tween.
 using System;
 using UnityEngine;
 
@@ -61,6 +61,12 @@ namespace DG.Tweening
 		}
 
 		public static bool IsActive(this Tween t)
+		{
+			return t.active;
+		}
+
+		// No tween is ever paused here: a live tween is playing.
+		public static bool IsPlaying(this Tween t)
 		{
 			return t.active;
 		}

@@ -9,7 +9,10 @@ public class UIRedAlert : SceneSingleton<UIRedAlert>
 
     private void OnDisable()
     {
-        DOTween.Kill(_tween);
+        if (_tween is Tween t && t.IsActive())
+        {
+            t.Kill();
+        }
         _tween = null;
     }
 
@@ -25,7 +28,7 @@ public class UIRedAlert : SceneSingleton<UIRedAlert>
             gameObject.SetActive(true);
         }
 
-        if (_tween != null && DOTween.IsTweening(_tween))
+        if (_tween is Tween t && t.IsActive())
         {
             return;
         }
@@ -49,7 +52,7 @@ public class UIRedAlert : SceneSingleton<UIRedAlert>
             gameObject.SetActive(true);
         }
         
-        if (_tween != null && DOTween.IsTweening(_tween))
+        if (_tween is Tween t && t.IsActive() && t.IsPlaying())
         {
             return;
         }
