@@ -190,7 +190,7 @@ public class PVEProgressPopup : BasePopup<PVEProgressPopup>
                     item.progress.text = string.Format("{0}/{1}", 0, 10);
                 }
             }
-            else if (data.level_req < currentStageNo && !bOpenNext)
+            else if (data.level_req < currentStageNo && (!bOpenNext || data != PvEMapData.Current))
             {  // 현재스테이지보다 낮은 맵
                 item.goLocked.SetActive(false);
                 item.goProgress.SetActive(true);
