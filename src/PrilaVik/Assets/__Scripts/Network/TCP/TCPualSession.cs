@@ -132,7 +132,7 @@ class TCPSession : IDisposable {
             }
         }
         catch( SocketException se ) { 
-            if( se.SocketErrorCode == SocketError.NotConnected ) {
+            if( se.SocketErrorCode == SocketError.NotConnected || se.SocketErrorCode == SocketError.ConnectionRefused || se.SocketErrorCode == SocketError.TimedOut ) {
                 lock( _netEventQueue ) {
                     NxTCPNetEvent evt = new NxTCPNetEvent( );
                     evt.evtType = NxTCPNetEvent.EvtType.ConnectFailed;
