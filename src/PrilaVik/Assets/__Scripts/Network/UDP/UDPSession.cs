@@ -68,7 +68,9 @@ class UDPSession : IDisposable {
     public virtual void Dispose(bool disposing) {
         if (disposing) {
             // Cleanup managed objects
-
+            if (_socket != null) {
+                _socket.Close();
+            }
         }
         // Cleanup unmanaged object
     }
@@ -86,7 +88,13 @@ class UDPSession : IDisposable {
 
                 if (m_SendQueue.Count == 1) {
                     ArraySegment<byte> segment = m_SendQueue[0];
-                    _socket.BeginSendTo(segment.Array, segment.Offset, segment.Count, SocketFlags.None, _sendEndPoint, _OnSendCallBack, null);
+                    try {
+                        _socket.BeginSendTo(segment.Array, segment.Offset, segment.Count, SocketFlags.None, _sendEndPoint, _OnSendCallBack, null);
+                    }
+                    catch {
+                        m_SendQueue.RemoveAt(0);
+                        throw;
+                    }
                 }
             }
         }
@@ -113,9 +121,9 @@ class UDPSession : IDisposable {
                 if (packet.IsValidPacket() && (UInt16)received >= packet.GetPacketSize()) {
                     DispatchPacket(packet);
                 }
-
-                _WaitForRecv();
             }
+
+            _WaitForRecv();
         }
         catch (SocketException se) {
             lock (m_NetEventQueue) {
@@ -125,27 +133,67 @@ class UDPSession : IDisposable {
 
                 m_NetEventQueue.Add(evt);
             }
+
+            try {
+                _WaitForRecv();
+            }
+            catch (SocketException) {
+            }
+            catch (ObjectDisposedException) {
+            }
+        }
+        catch (ObjectDisposedException) {
         }
     }
 
     void _OnSendCallBack(IAsyncResult IAR) {
+        string errMsg = null;
+        int sentbyte = -1;
+
         // 1. EndSend()
-        int sentbyte = _socket.EndSendTo(IAR);
+        try {
+            sentbyte = _socket.EndSendTo(IAR);
+        }
+        catch (SocketException se) {
+            errMsg = se.ToString();
+        }
+        catch (ObjectDisposedException) {
+            return;
+        }
 
         // 2. Issue next send
         lock (m_SendQueue) {
-            if (m_SendQueue[0].Count == sentbyte) {
-                // Remove sent packet from queue
-                m_SendQueue.RemoveAt(0);
+            if (sentbyte >= 0 && m_SendQueue[0].Count != sentbyte) {
+                errMsg = "_OnSendCallBack Sentbyte missmatch";
+            }
 
-                // Issue next send
-                if (m_SendQueue.Count > 0) {
+            // Remove sent packet from queue
+            m_SendQueue.RemoveAt(0);
+
+            // Issue next send
+            while (m_SendQueue.Count > 0) {
+                try {
                     ArraySegment<byte> segment = m_SendQueue[0];
                     _socket.BeginSendTo(segment.Array, segment.Offset, segment.Count, SocketFlags.None, _sendEndPoint, _OnSendCallBack, null);
+                    break;
+                }
+                catch (SocketException se) {
+                    errMsg = se.ToString();
+                    m_SendQueue.RemoveAt(0);
+                }
+                catch (ObjectDisposedException) {
+                    break;
                 }
             }
-            else {
-                throw new ArgumentException("_OnSendCallBack Sentbyte missmatch");
+        }
+
+        if (errMsg != null) {
+            lock (m_NetEventQueue) {
+                NxUDPNetEvent evt = new NxUDPNetEvent();
+                evt.evtType = NxUDPNetEvent.EvtType.SocketError;
+                evt.szMsg = errMsg;
+
+                m_NetEventQueue.Add(evt);
             }
         }
     }
