@@ -2573,7 +2573,7 @@ public class PlayStage : SceneSingleton<PlayStage>
                     continue;
                 }
 
-                if (ret.item.IsNormalGem())
+                if (ret.item != null && ret.item.IsNormalGem())
                 {
                     nodes.Add(ret);
                 }
