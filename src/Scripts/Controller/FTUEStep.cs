@@ -75,6 +75,7 @@ public class FTUEStep : MonoBehaviour
 
 	public void Close ( )
 	{
+		CancelInvoke ( "Close" );
 		OnClose ( );
 		gameObject.SetActive ( false );
 		if ( nextStep != null ) nextStep.Open ( _callback );
