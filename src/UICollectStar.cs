@@ -32,7 +32,7 @@ public class UICollectStar : SceneSingleton<UICollectStar>
     {
         var startDelay = COLLECT_STAR_UNIT;
 
-        if (AddStars > 0 && gameObject.activeInHierarchy)
+        if (AddStars > 0 && gameObject.activeInHierarchy && AccountManager.CurrentUser.CurrentStar <= 0)
         {
             StartCoroutine(RunGetStar(startDelay));
         }
