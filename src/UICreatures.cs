@@ -140,6 +140,9 @@ public class UICreatures : SceneSingleton<UICreatures>
             return found.avatar.transform.position;
         }
 
+        if (_creatureItems.Count == 0)
+            return goSelection.transform.position;
+
         return _creatureItems[0].avatar.transform.position;
     }
 
