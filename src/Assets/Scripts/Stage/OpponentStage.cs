@@ -1925,7 +1925,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
                 if (findNode == null) continue;
                 if (node.i == findNode.i && node.j == findNode.j) continue;
                 if (node.i - 1 == findNode.i && node.j == findNode.j) continue;               
-                if (findNode.item.IsNormalGem()) items.Add(findNode);
+                if (findNode.item != null && findNode.item.IsNormalGem()) items.Add(findNode);
             }
         }
 
