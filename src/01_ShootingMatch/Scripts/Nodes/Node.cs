@@ -54,7 +54,7 @@ public class Node : MonoBehaviour{
 
     public void AddSourcePath(List<Node> newSourcePath)
     {
-        if (newSourcePath.Count > 0)
+        if (newSourcePath.Count > 0 && sourcePath.Count > 0)
         {
             if (sourcePath[sourcePath.Count - 1] == newSourcePath[0])
             {
