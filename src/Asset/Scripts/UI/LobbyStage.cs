@@ -730,7 +730,7 @@ public class LobbyStage : SceneSingleton<LobbyStage>
                     int remaining = (int)(avaTime - DateTime.UtcNow).TotalSeconds;
 
                     if (remaining >= 60) {
-                        dailySpinText.text = string.Format("{0} {1} {2:d2} {3}", (avaTime - DateTime.UtcNow).Minutes, _minText, (avaTime - DateTime.UtcNow).Seconds, _secText);
+                        dailySpinText.text = string.Format("{0} {1} {2:d2} {3}", (int)(avaTime - DateTime.UtcNow).TotalMinutes, _minText, (avaTime - DateTime.UtcNow).Seconds, _secText);
                     } 
                     else if (remaining > 0) {
                         dailySpinText.text = string.Format("{0:d2} {1}", (avaTime - DateTime.UtcNow).Seconds, (_secText));
