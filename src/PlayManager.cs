@@ -14,7 +14,7 @@ public enum PLAY_TYPE
     , NONE
 }
 
-public class ZenbeVik
+public class PlayManager
 {
     #region [ Utility ]
     /// <summary>
@@ -89,13 +89,13 @@ public class ZenbeVik
         {
             if (!IsSeeSawDuel)
             {
-                if (ZenbeVik.MatchDuration > ZenbeVik.PvETimeLeft)
+                if (PlayManager.MatchDuration > PlayManager.PvETimeLeft)
                     return true;
 
                 return false;
             }
 
-            if (ZenbeVik.MatchDuration > (ZenbeVik.DuelPlayTimeLeft + ZenbeVik.DuelOverTimeLeft))
+            if (PlayManager.MatchDuration > (PlayManager.DuelPlayTimeLeft + PlayManager.DuelOverTimeLeft))
                 return true;
 
             return false;
@@ -106,7 +106,7 @@ public class ZenbeVik
     {
         get
         {
-            if (ZenbeVik.MatchDuration > ZenbeVik.DuelPlayTimeLeft)
+            if (PlayManager.MatchDuration > PlayManager.DuelPlayTimeLeft)
                 return true;
 
             return false;
@@ -119,21 +119,21 @@ public class ZenbeVik
         {
             if (!IsSeeSawDuel)
             {
-                if (ZenbeVik.MatchDuration > ZenbeVik.PvETimeLeft)
+                if (PlayManager.MatchDuration > PlayManager.PvETimeLeft)
                     return 0f;
                 else
-                    return ZenbeVik.PvETimeLeft - ZenbeVik.MatchDuration;
+                    return PlayManager.PvETimeLeft - PlayManager.MatchDuration;
             }
 
             //在pvp模式下分為兩種計時型態, 一為pvp counting time, 另外一種是pvp cutofftime
             //超過90秒啟動cutofftime
-            if (ZenbeVik.MatchDuration > (ZenbeVik.DuelPlayTimeLeft + ZenbeVik.DuelOverTimeLeft))
+            if (PlayManager.MatchDuration > (PlayManager.DuelPlayTimeLeft + PlayManager.DuelOverTimeLeft))
                 return 0f;
 
-            if (ZenbeVik.MatchDuration > ZenbeVik.DuelPlayTimeLeft)
-                return (ZenbeVik.DuelPlayTimeLeft + ZenbeVik.DuelOverTimeLeft) - ZenbeVik.MatchDuration;
+            if (PlayManager.MatchDuration > PlayManager.DuelPlayTimeLeft)
+                return (PlayManager.DuelPlayTimeLeft + PlayManager.DuelOverTimeLeft) - PlayManager.MatchDuration;
 
-            return ZenbeVik.DuelPlayTimeLeft - ZenbeVik.MatchDuration;
+            return PlayManager.DuelPlayTimeLeft - PlayManager.MatchDuration;
         }
     }
 

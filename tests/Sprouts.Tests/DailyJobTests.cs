@@ -80,7 +80,7 @@ public class DailyJobTests
 		Assert.Matches(@"UIQuests/questList1/goEmpty/remainTime: 3 h 5\d m", s[4]);
 	}
 
-	// Issue 15 item 3: the app review opens the store's address; a duel's start loads an interstitial ad (ZenbeVik.SetMode).
+	// Issue 15 item 3: the app review opens the store's address; a duel's start loads an interstitial ad (PlayManager.SetMode).
 	// (The rewarded video, watched at once on a desktop, is the daily spin's: DailySpinCreditsTheWheelsPrize.)
 	[Fact]
 	public void AppReviewOpensTheStoreAndADuelLoadsAnAd()

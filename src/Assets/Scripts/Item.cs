@@ -1064,9 +1064,9 @@ public class Item : MonoBehaviour
     {
         List<ITEM_TYPE> list = new List<ITEM_TYPE>();
 
-        for (int i = 0; i < ZenbeVik.AvailableGems.Count; i++)
+        for (int i = 0; i < PlayManager.AvailableGems.Count; i++)
         {
-            ITEM_TYPE type = ZenbeVik.AvailableGems[i];
+            ITEM_TYPE type = PlayManager.AvailableGems[i];
             bool valid = true;
 
             Node nCheck = null;
@@ -1107,9 +1107,9 @@ public class Item : MonoBehaviour
             }
         }
 
-        int rand = PlayStage.RandomRange(0, ZenbeVik.AvailableGems.Count);
+        int rand = PlayStage.RandomRange(0, PlayManager.AvailableGems.Count);
 
-        ITEM_TYPE target = ZenbeVik.AvailableGems[rand];
+        ITEM_TYPE target = PlayManager.AvailableGems[rand];
 
         if (list.Count > 0)
         {
@@ -1118,7 +1118,7 @@ public class Item : MonoBehaviour
 
         if (target == except)
         {
-            target = ZenbeVik.AvailableGems[(rand + 1) % ZenbeVik.AvailableGems.Count];
+            target = PlayManager.AvailableGems[(rand + 1) % PlayManager.AvailableGems.Count];
         }
 
         node.ChangeItem(target);
@@ -1273,7 +1273,7 @@ public class Item : MonoBehaviour
         }
 
         SceneSingleton<PlayStage>.Instance.CollectChargePowerup(this);
-        if (ZenbeVik.IsSeeSawPlay == false)
+        if (PlayManager.IsSeeSawPlay == false)
         {
             SceneSingleton<PlayStage>.Instance.CollectObjective(this);
         }

@@ -395,7 +395,7 @@ public class Obstacle : MonoBehaviour
             SceneSingleton<PlayStage>.Instance.RemoveObstacle(this);
         }
 
-        if (!ZenbeVik.IsSeeSawDuel)
+        if (!PlayManager.IsSeeSawDuel)
             SceneSingleton<PlayStage>.Instance.CollectObjective(this);
 
         if (type == ITEM_TYPE.OBSTACLE_FIRE)
@@ -406,7 +406,7 @@ public class Obstacle : MonoBehaviour
         }
         else if(type == ITEM_TYPE.OBSTACLE_TIME_CONSUMER)
         {
-            ZenbeVik.DuelPlayTimeLeft -= 5;
+            PlayManager.DuelPlayTimeLeft -= 5;
         }
         else
         {

@@ -172,7 +172,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
     protected override void OnInit()
     {
-        if (ZenbeVik.IsSeeSawPlay)
+        if (PlayManager.IsSeeSawPlay)
         {
             Singleton<AudioManager>.Instance.PlayBackgroundMusic(Singleton<AudioManager>.Instance.bgm_pvp);
         }
@@ -203,9 +203,9 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         _spriteMask = GetComponent<SpriteMask>();
 
-        for (int i = 0; i < ZenbeVik.AvailableGems.Count; i++)
+        for (int i = 0; i < PlayManager.AvailableGems.Count; i++)
         {
-            usingColors.Add(ItemDef.GetColor(ZenbeVik.AvailableGems[i]));
+            usingColors.Add(ItemDef.GetColor(PlayManager.AvailableGems[i]));
         }
 
         if (PvEData.Current != null)
@@ -278,17 +278,17 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         List<UserCreature> localCreatures = AccountManager.CurrentUser.GetTeams();
 
-        if (ZenbeVik.IsPvE)
+        if (PlayManager.IsPvE)
         {
             yield return StartCoroutine(LevelLoader.Instance.LoadAsyncBoard(PvEData.Current.board));
             
-            if (ZenbeVik.LimitType == LIMIT_TYPE.TURN)
+            if (PlayManager.LimitType == LIMIT_TYPE.TURN)
             {
-                ZenbeVik.MovesLeft = PvEData.Current.limit_variable;
+                PlayManager.MovesLeft = PvEData.Current.limit_variable;
             }
-            else if (ZenbeVik.LimitType == LIMIT_TYPE.TIME)
+            else if (PlayManager.LimitType == LIMIT_TYPE.TIME)
             {
-                ZenbeVik.PvETimeLeft = PvEData.Current.limit_variable;
+                PlayManager.PvETimeLeft = PvEData.Current.limit_variable;
             }
 
             if (PvEData.Current.player_loadout == false)
@@ -304,9 +304,9 @@ public class PlayStage : SceneSingleton<PlayStage>
         InitBackground.Instance.Reload();
         FTUEPopup.ReloadOnGame();
 
-        if (ZenbeVik.IsSingle)
+        if (PlayManager.IsSingle)
         {
-            ZenbeVik.IsSinglePlay = true;
+            PlayManager.IsSinglePlay = true;
 
             CreatureSelector.Instance.Reload();
 
@@ -316,7 +316,7 @@ public class PlayStage : SceneSingleton<PlayStage>
         {
             if (NetworkManager.IsConnected == false)
             {
-                ZenbeVik.IsSinglePlay = true;
+                PlayManager.IsSinglePlay = true;
 
                 CreatureSelector.Instance.Reload();
 
@@ -324,7 +324,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             }
             else
             {
-                ZenbeVik.IsSinglePlay = false;
+                PlayManager.IsSinglePlay = false;
 
                 CreatureSelector.Instance.Reload();
 
@@ -335,7 +335,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
     void OnApplicationPause(bool paused)
     {
-        ZenbeVik.MatchPaused = paused;
+        PlayManager.MatchPaused = paused;
     }
 
     void Update()
@@ -351,15 +351,15 @@ public class PlayStage : SceneSingleton<PlayStage>
             SetState(GAME_STATE.WAITING_USER_SWAP);
         }
 
-        if(ZenbeVik.MatchPaused == false && ZenbeVik.MatchEndSec == 0f && ZenbeVik.MatchStartSec > 0f)
+        if(PlayManager.MatchPaused == false && PlayManager.MatchEndSec == 0f && PlayManager.MatchStartSec > 0f)
         {
-            ZenbeVik.MatchDuration = Time.realtimeSinceStartup - ZenbeVik.MatchStartSec - ZenbeVik.MatchPauseSec;
-        }else if(ZenbeVik.MatchPaused == true && ZenbeVik.MatchStartSec > 0f)
+            PlayManager.MatchDuration = Time.realtimeSinceStartup - PlayManager.MatchStartSec - PlayManager.MatchPauseSec;
+        }else if(PlayManager.MatchPaused == true && PlayManager.MatchStartSec > 0f)
         {
-            ZenbeVik.MatchPauseSec += Time.deltaTime;
+            PlayManager.MatchPauseSec += Time.deltaTime;
         }
 
-        _timeMultiplier = (ZenbeVik.MatchDuration >= Configure.Instance.overtimeStart) ? Configure.Instance.maxTimeBonus : 1f;
+        _timeMultiplier = (PlayManager.MatchDuration >= Configure.Instance.overtimeStart) ? Configure.Instance.maxTimeBonus : 1f;
     }
 
     private bool SetState(GAME_STATE playState)
@@ -619,13 +619,13 @@ public class PlayStage : SceneSingleton<PlayStage>
         UIController.Instance.SetToStartPosition();
         boardCam.enabled = true;
 
-        if (ZenbeVik.IsPvE)
+        if (PlayManager.IsPvE)
         {
             transform.localScale = Vector3.zero;
 
             CreatureController.Instance.RunStart();
 
-            if (ZenbeVik.IsSeeSawPlay)
+            if (PlayManager.IsSeeSawPlay)
             {
                 CreatureController.NextLocal(_localChar);
             }
@@ -679,17 +679,17 @@ public class PlayStage : SceneSingleton<PlayStage>
         float TOTAL_APPEARING_TIME = AttackBlockTransition();
         yield return new WaitForSeconds(TOTAL_APPEARING_TIME);
 
-        if (ZenbeVik.IsSeeSawDuel)
+        if (PlayManager.IsSeeSawDuel)
         {
             CreatureController.NextOpp(_oppChar);
             yield return new WaitForSeconds(1.5f);
         }
-        else if (ZenbeVik.HasBlobMonster)
+        else if (PlayManager.HasBlobMonster)
         {
             CreatureController.LoadBlobOpp();
             yield return new WaitForSeconds(1.5f);
         }
-        else if (ZenbeVik.IsSeeSawSingle)
+        else if (PlayManager.IsSeeSawSingle)
         {
             CreatureController.LoadBlobOppAndMove();
             yield return new WaitForSeconds(1.5f);
@@ -746,7 +746,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         yield return new WaitForSeconds(0.5f);
 
-        if (ZenbeVik.IsPvE)
+        if (PlayManager.IsPvE)
         {
             GenerateObstacles();
         }
@@ -769,12 +769,12 @@ public class PlayStage : SceneSingleton<PlayStage>
         {
             SetState(GAME_STATE.WAITING_USER_SWAP);
 
-            ZenbeVik.MatchStartSec = Time.realtimeSinceStartup;
-            ZenbeVik.MatchDuration = 0f;
+            PlayManager.MatchStartSec = Time.realtimeSinceStartup;
+            PlayManager.MatchDuration = 0f;
 
             UIController.Instance.StartTimerUpdate();
 
-            if (ZenbeVik.IsSeeSawDuel)
+            if (PlayManager.IsSeeSawDuel)
             {
                 OpponentStage.Instance.StartPlay();
             }
@@ -1119,7 +1119,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             }
             else
             {
-                if(ZenbeVik.IsSeeSawPlay && _sendDamage > 0)
+                if(PlayManager.IsSeeSawPlay && _sendDamage > 0)
                 {
                     if(_comboCount > 1)
                     {
@@ -1166,7 +1166,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
                 SwapTransaction.activeLocalTx--;
 
-                if(ZenbeVik.IsSeeSawPlay)
+                if(PlayManager.IsSeeSawPlay)
                 {
                     NetworkSender.SendPlayerState(_localChar.CurrentScore
                         , _localChar.CurrentMoves <= 0 ? 0 : _localChar.CurrentMoves - 1
@@ -1174,18 +1174,18 @@ public class PlayStage : SceneSingleton<PlayStage>
                     _sendDamage = 0;
                 }
 
-                if (ZenbeVik.LimitType == LIMIT_TYPE.TURN)
+                if (PlayManager.LimitType == LIMIT_TYPE.TURN)
                 {
-                    if (ZenbeVik.MovesLeft > 0)
+                    if (PlayManager.MovesLeft > 0)
                     {
-                        ZenbeVik.MovesLeft--;
+                        PlayManager.MovesLeft--;
                     }
                     
                     UIController.Instance.UpdateMoves();
                 }
 
                 ++swapSuccessCnt;
-                if(ZenbeVik.IsSeeSawDuel || ZenbeVik.IsSeeSawPlay || ZenbeVik.IsSeeSawSingle)
+                if(PlayManager.IsSeeSawDuel || PlayManager.IsSeeSawPlay || PlayManager.IsSeeSawSingle)
                 {
                     if(_remainATK > 0)
                     {
@@ -1251,13 +1251,13 @@ public class PlayStage : SceneSingleton<PlayStage>
 
             SwapLock.Local = false;
 
-            if (ZenbeVik.LimitType == LIMIT_TYPE.TURN && ZenbeVik.IsSeeSawPlay == false && state != GAME_STATE.GAME_OVER)
+            if (PlayManager.LimitType == LIMIT_TYPE.TURN && PlayManager.IsSeeSawPlay == false && state != GAME_STATE.GAME_OVER)
             {
                 if (IsLevelCompleted() == true)
                 {
                     StartCoroutine("RunSendLocalWin");
                 }
-                else if (ZenbeVik.MovesLeft <= 0)
+                else if (PlayManager.MovesLeft <= 0)
                 {
                     StartCoroutine("RunSendOppWin");
                 }
@@ -1270,7 +1270,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
             SendColorScore();
 
-            if (ZenbeVik.IsSeeSawPlay)
+            if (PlayManager.IsSeeSawPlay)
             {
                 ReGenerateHpLayer();
             }
@@ -1443,7 +1443,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             newNode.GenerateItem(newItemType);
         }
 
-        if (ZenbeVik.IsSeeSawDuel 
+        if (PlayManager.IsSeeSawDuel 
             && _localChar.CurrentMoves <= 0
             && ItemDef.IsNormal(newNode.item.type)
             && RandomRange(0, 100) < (100f * Configure.Instance.PVPTimerGemProb))
@@ -3230,9 +3230,9 @@ public class PlayStage : SceneSingleton<PlayStage>
         target.Collect();
         flyingItems--;
 
-        if (ZenbeVik.IsSeeSawPlay == false && flyingItems <= 0)
+        if (PlayManager.IsSeeSawPlay == false && flyingItems <= 0)
         {
-            if(ZenbeVik.HasBlobMonster)
+            if(PlayManager.HasBlobMonster)
             {
                 CreatureController.Instance.OnLocalRandomAttack();
             }
@@ -3242,7 +3242,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             }
             yield return new WaitForSeconds(0.2f);
 
-            if (ZenbeVik.HasBlobMonster)
+            if (PlayManager.HasBlobMonster)
             {
                 if (UIController.Instance.IsLevelCompleted())
                 {
@@ -3307,7 +3307,7 @@ public class PlayStage : SceneSingleton<PlayStage>
     public bool IsLevelCompleted()
     {
         if (state == GAME_STATE.GAME_OVER) return false;
-        if (ZenbeVik.IsSeeSawDuel == true)
+        if (PlayManager.IsSeeSawDuel == true)
         {
             if (_oppChar.CurrentMoves <= 0 && _localChar.CurrentScore > _oppChar.CurrentScore && SetState(GAME_STATE.GAME_OVER) == true)
             {
@@ -3492,7 +3492,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         if (GetHintByHPBlock())
         {
-            if (ZenbeVik.IsSimulation)
+            if (PlayManager.IsSimulation)
             {
                 if (hintAction != null)
                 {
@@ -3509,7 +3509,7 @@ public class PlayStage : SceneSingleton<PlayStage>
         }
         else if (GetHintByRainbow() || GetHintByAbility() || GetHintByColor())
         {
-            if (ZenbeVik.IsSimulation)
+            if (PlayManager.IsSimulation)
             {
                 if (hintAction != null)
                 {
@@ -4615,7 +4615,7 @@ public class PlayStage : SceneSingleton<PlayStage>
         float delayTotal = 0.5f;
         float delay = delayTotal / _localChar.CurrentAttackBlock;
 
-        if (_localChar.CurrentCreatureIndex != -1 && ZenbeVik.IsSeeSawPlay == true)
+        if (_localChar.CurrentCreatureIndex != -1 && PlayManager.IsSeeSawPlay == true)
         {
             GameObject icon = UIController.Instance.newLocalTeamSlots[_localChar.CurrentCreatureIndex].gameObject;
             GameObject iconPowerUp = PowerUpController.Instance.powerUpItems[_localChar.CurrentCreatureIndex].gameObject;
@@ -4722,7 +4722,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             CheerPopup.Open("Nice!", 2f);
         }
 
-        if (ZenbeVik.IsSeeSawPlay)
+        if (PlayManager.IsSeeSawPlay)
         {
             int nAttack = _localChar.CurrentAttack;
             int nSendDamage = (int)(nAttack * _timeMultiplier);
@@ -4742,7 +4742,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             return;
         }
         // PvP
-        if (ZenbeVik.CurrentMode == PLAY_TYPE.PVP && state != GAME_STATE.GAME_OVER)
+        if (PlayManager.CurrentMode == PLAY_TYPE.PVP && state != GAME_STATE.GAME_OVER)
         {
             LobbyStage.WarningStr = "You left the match mid game due to input timeout.";
             SceneLoading.MoveLobby(2);
@@ -4810,7 +4810,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         if(_oppChar.charId == 999)
         {
-            if(ZenbeVik.CurrentMode == PLAY_TYPE.PVE)
+            if(PlayManager.CurrentMode == PLAY_TYPE.PVE)
             {
                 _oppChar.userName = PvEData.Current.OppName;
             }
@@ -4819,7 +4819,7 @@ public class PlayStage : SceneSingleton<PlayStage>
                 _oppChar.userName = AiData.GetRandomAIName();
             }
 
-            if (ZenbeVik.CurrentMode == PLAY_TYPE.PVP)
+            if (PlayManager.CurrentMode == PLAY_TYPE.PVP)
             {
                 AiData.Current = AiData.GetRandomPvPAI();
 
@@ -4827,14 +4827,14 @@ public class PlayStage : SceneSingleton<PlayStage>
                 int min = gap * AiData.Current.tier;
                 _oppChar.medal = UnityRandom.Range(PvPData.Current.elo_range_min + min, PvPData.Current.elo_range_max);
             }
-            else if(ZenbeVik.CurrentMode == PLAY_TYPE.PVP_QUALIFY)
+            else if(PlayManager.CurrentMode == PLAY_TYPE.PVP_QUALIFY)
             {
                 AiData.Current = PvEData.Current.aiData;
 
                 _oppChar.medal = UnityRandom.Range(PvPData.Current.elo_range_min, PvPData.Current.elo_range_max);
             }
 
-            if (ZenbeVik.IsSeeSawDuel == false)
+            if (PlayManager.IsSeeSawDuel == false)
             {
                 int nByteAttack = 0;
                 for (int i = 0; i < PvEData.Current.objectives.Count; i++)
@@ -4845,11 +4845,11 @@ public class PlayStage : SceneSingleton<PlayStage>
                 }
             }
 
-            ZenbeVik.WithAI = true;
+            PlayManager.WithAI = true;
         }
         else
         {
-            ZenbeVik.WithAI = false;
+            PlayManager.WithAI = false;
         }
 
         CreatureController.Instance.InitCreatures(_localChar, _oppChar);
@@ -4885,7 +4885,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             CreatureController.Instance.OnLocalAttack();
             Invoke("OnCreatureDamaged", 0.8f);
 
-            if (ZenbeVik.IsSeeSawDuel)
+            if (PlayManager.IsSeeSawDuel)
             {
                 if(_localChar.CurrentMoves != packet.nMoves)
                 {
@@ -4913,7 +4913,7 @@ public class PlayStage : SceneSingleton<PlayStage>
             {
                 StartCoroutine("RunSendLocalWin");
             }
-            else if (ZenbeVik.LimitType == LIMIT_TYPE.TURN && ZenbeVik.MovesLeft - 1 <= 0)
+            else if (PlayManager.LimitType == LIMIT_TYPE.TURN && PlayManager.MovesLeft - 1 <= 0)
             {
                 StartCoroutine("RunSendOppWin");
             }
@@ -5145,18 +5145,18 @@ public class PlayStage : SceneSingleton<PlayStage>
             OpponentStage.Instance.ToggleCamera();
         }
 
-        if (ZenbeVik.IsPvE)
+        if (PlayManager.IsPvE)
         {
             if (bLocalWin)
             {
-                if (ZenbeVik.LimitType == LIMIT_TYPE.TURN)
+                if (PlayManager.LimitType == LIMIT_TYPE.TURN)
                 {
-                    Debug.LogFormat("#####[PVE WIN]#### Turn {0}/{1}", ZenbeVik.MovesLeft, PvEData.Current.limit_variable);
-                    Debug.LogFormat("*****[PVE WIN]***** Time {0}", ZenbeVik.MatchDuration);
+                    Debug.LogFormat("#####[PVE WIN]#### Turn {0}/{1}", PlayManager.MovesLeft, PvEData.Current.limit_variable);
+                    Debug.LogFormat("*****[PVE WIN]***** Time {0}", PlayManager.MatchDuration);
                 }
-                else if (ZenbeVik.LimitType == LIMIT_TYPE.TIME)
+                else if (PlayManager.LimitType == LIMIT_TYPE.TIME)
                 {
-                    Debug.LogFormat("#####[PVE WIN]#### Time {0}/{1}", ZenbeVik.CurrentTimeLeft, PvEData.Current.limit_variable);
+                    Debug.LogFormat("#####[PVE WIN]#### Time {0}/{1}", PlayManager.CurrentTimeLeft, PvEData.Current.limit_variable);
                 }
             }
             else
@@ -5168,11 +5168,11 @@ public class PlayStage : SceneSingleton<PlayStage>
             }
         }
 
-        if (bLocalWin && ZenbeVik.IsPvE == true)
+        if (bLocalWin && PlayManager.IsPvE == true)
         {
-            if (ZenbeVik.LimitType == LIMIT_TYPE.TURN)
+            if (PlayManager.LimitType == LIMIT_TYPE.TURN)
             {
-                int nCount = ZenbeVik.MovesLeft;
+                int nCount = PlayManager.MovesLeft;
                 for (int i = 0; i < nCount; i++)
                 {
                     if (UnityRandom.Range(0, 2) == 0)
@@ -5184,10 +5184,10 @@ public class PlayStage : SceneSingleton<PlayStage>
                         GenerateColorSweep(0, 1);
                     }
 
-                    ZenbeVik.MovesLeft--;
-                    if (ZenbeVik.MovesLeft < 0)
+                    PlayManager.MovesLeft--;
+                    if (PlayManager.MovesLeft < 0)
                     {
-                        ZenbeVik.MovesLeft = 0;
+                        PlayManager.MovesLeft = 0;
                     }
 
                     UIController.Instance.UpdateMoves();
@@ -5195,9 +5195,9 @@ public class PlayStage : SceneSingleton<PlayStage>
                     yield return new WaitForSeconds(0.15f);
                 }
             }
-            else if (ZenbeVik.LimitType == LIMIT_TYPE.TIME && ZenbeVik.IsSeeSawDuel == false)
+            else if (PlayManager.LimitType == LIMIT_TYPE.TIME && PlayManager.IsSeeSawDuel == false)
             {
-                int nCount = (int)ZenbeVik.CurrentTimeLeft / 10;
+                int nCount = (int)PlayManager.CurrentTimeLeft / 10;
                 for (int i = 0; i < nCount; i++)
                 {
                     if (UnityRandom.Range(0, 2) == 0)
@@ -5209,17 +5209,17 @@ public class PlayStage : SceneSingleton<PlayStage>
                         GenerateColorSweep(0, 1);
                     }
 
-                    ZenbeVik.PvETimeLeft -= 10f;
+                    PlayManager.PvETimeLeft -= 10f;
                     UIController.Instance.SetTimer();
                     yield return new WaitForSeconds(0.15f);
                 }
 
-                ZenbeVik.PvETimeLeft = 0;
+                PlayManager.PvETimeLeft = 0;
                 UIController.Instance.SetTimer();
             }
-            else if (ZenbeVik.IsSeeSawDuel == true && ZenbeVik.IsDuelOverTime == false)
+            else if (PlayManager.IsSeeSawDuel == true && PlayManager.IsDuelOverTime == false)
             {
-                int nCount = (int)ZenbeVik.CurrentTimeLeft / 10;
+                int nCount = (int)PlayManager.CurrentTimeLeft / 10;
                 for (int i = 0; i < nCount; i++)
                 {
                     if (UnityRandom.Range(0, 2) == 0)
@@ -5231,12 +5231,12 @@ public class PlayStage : SceneSingleton<PlayStage>
                         GenerateColorSweep(0, 1);
                     }
 
-                    ZenbeVik.DuelPlayTimeLeft -= 10f;
+                    PlayManager.DuelPlayTimeLeft -= 10f;
                     UIController.Instance.SetTimer();
                     yield return new WaitForSeconds(0.15f);
                 }
 
-                ZenbeVik.DuelPlayTimeLeft = 0;
+                PlayManager.DuelPlayTimeLeft = 0;
                 UIController.Instance.SetTimer();
             }
 
@@ -5255,7 +5255,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         yield return StartCoroutine(RunClearBoard());
 
-        if (ZenbeVik.IsSeeSawDuel)
+        if (PlayManager.IsSeeSawDuel)
         {
             yield return new WaitForSeconds(0.5f);
 
@@ -5274,7 +5274,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         yield return new WaitForSeconds(0.8f);
 
-        if(ZenbeVik.IsPvE)
+        if(PlayManager.IsPvE)
         {
             ResultPvEPopup.Open(_localChar, _oppChar, bLocalWin);
         }
@@ -5325,7 +5325,7 @@ public class PlayStage : SceneSingleton<PlayStage>
 
         if (packet.userList.Count == 1)
         {
-            ZenbeVik.WithAI = true;
+            PlayManager.WithAI = true;
 
             _oppChar.charId = 999;
             OpponentStage.Instance.ChangeAIPlay();

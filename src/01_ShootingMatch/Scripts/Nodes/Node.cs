@@ -1010,7 +1010,7 @@ public class Node : MonoBehaviour{
         {
             //effect
             GameObject effect;
-            if (ZenbeVik.HasBlobMonster)
+            if (PlayManager.HasBlobMonster)
             {
                 effect = GameObjectPool.Get(Resources.Load<GameObject>("Effects/Explosion/fx_goo_break"));
             }
@@ -1024,7 +1024,7 @@ public class Node : MonoBehaviour{
                 effect.transform.position = itemPosition;
             }
 
-            if (ZenbeVik.HasBlobMonster)
+            if (PlayManager.HasBlobMonster)
             {
                 SceneSingleton<PlayStage>.Instance.CollectObjective(hp);
             }

@@ -555,7 +555,7 @@ public class NetworkSender
         packet.chars.Add(user);
 
         // AI
-        if (ZenbeVik.CurrentMode == PLAY_TYPE.PVP)
+        if (PlayManager.CurrentMode == PLAY_TYPE.PVP)
         {
             SproutCharacter ai = new SproutCharacter();
             ai.userId = "PVP";
@@ -614,9 +614,9 @@ public class NetworkSender
 
         // Board
         var availableGems = new List<ITEM_TYPE>();
-        for (int i = 0; i < ZenbeVik.AvailableGems.Count; ++i)
+        for (int i = 0; i < PlayManager.AvailableGems.Count; ++i)
         {
-            availableGems.Add(ZenbeVik.AvailableGems[i]);
+            availableGems.Add(PlayManager.AvailableGems[i]);
         }
 
         for (int i = 0; i < Node.MAX_COL * Node.MAX_ROW; ++i)
@@ -638,7 +638,7 @@ public class NetworkSender
     {
         Debug.LogFormat("SendPlayerState {0}, {1}, {2}", nScore, nMoves, nDamage);
 
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             GC_PlayerStateNoti packet = new GC_PlayerStateNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -661,7 +661,7 @@ public class NetworkSender
 
     public static void SendPlayerStateAI(int nScore, int nMoves, int nDamage = 0)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         Debug.LogFormat("SendPlayerStateAI {0}, {1}, {2}", nScore, nMoves, nDamage);
@@ -690,7 +690,7 @@ public class NetworkSender
 
     public static void SendPlayerSwapAI(int i, int j, SWAP_DIRECTION dir)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_PlayerSwapNoti();
@@ -716,7 +716,7 @@ public class NetworkSender
 
     public static void SendShuffleBoard()
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_ShuffleBoardNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -733,7 +733,7 @@ public class NetworkSender
 
     public static void SendShuffleBoardAI()
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_ShuffleBoardNoti();
@@ -744,7 +744,7 @@ public class NetworkSender
 
     public static void SendSingleBreak(int i, int j)
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_BreakSingleItemNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -765,7 +765,7 @@ public class NetworkSender
 
     public static void SendSingleBreakAI(int i, int j)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_BreakSingleItemNoti();
@@ -778,7 +778,7 @@ public class NetworkSender
 
     public static void SendAbility(PowerUpSlot nPowerIdx, int nColor)
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_CreateAbilityNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -799,7 +799,7 @@ public class NetworkSender
 
     public static void SendAbilityAI(PowerUpSlot nPowerIdx, int nColor)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_CreateAbilityNoti();
@@ -812,7 +812,7 @@ public class NetworkSender
 
     public static void SendPowerUpAttack(int powerUpType, int powerUpColor, int powerUpVal = 1)
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_PowerUpAttackNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -835,7 +835,7 @@ public class NetworkSender
 
     public static void SendPowerUpAttackAI(int powerUpType, int powerUpColor, int powerUpVal = 1)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_PowerUpAttackNoti();
@@ -878,7 +878,7 @@ public class NetworkSender
 
     public static void SendPlayerWin(int nType)
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_PlayerWinNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -897,7 +897,7 @@ public class NetworkSender
 
     public static void SendPlayerWinAI(int nType)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_PlayerWinNoti();
@@ -909,7 +909,7 @@ public class NetworkSender
 
     public static void SendCreatureKill(int creatureIndex)
     {
-        if (ZenbeVik.IsSinglePlay)
+        if (PlayManager.IsSinglePlay)
         {
             var packet = new GC_CreatureKillNoti();
             packet.charId = (ushort)PlayStage.Instance.LocalCharId;
@@ -928,7 +928,7 @@ public class NetworkSender
 
     public static void SendCreatureKillAI(int creatureIndex)
     {
-        if (ZenbeVik.WithAI == false)
+        if (PlayManager.WithAI == false)
             return;
 
         var packet = new GC_CreatureKillNoti();

@@ -352,9 +352,9 @@ public class LobbyStage : SceneSingleton<LobbyStage>
             }
         }
 
-        if (!bCheckPvE && ZenbeVik.CurrentMode == PLAY_TYPE.PVE)
+        if (!bCheckPvE && PlayManager.CurrentMode == PLAY_TYPE.PVE)
         {
-            ZenbeVik.CurrentMode = PLAY_TYPE.NONE;
+            PlayManager.CurrentMode = PLAY_TYPE.NONE;
         }
 
         //starter pack

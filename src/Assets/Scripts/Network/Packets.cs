@@ -455,7 +455,7 @@ public class GC_StartGameNoti : SCPacket
 				UserCreature creature = new UserCreature (name, 1, (int)id);
 				br.userCreatures.Add (creature);
 			}
-			if (!AccountManager.IsLocalPlayer (br.userId) && br.charId == 999 && ZenbeVik.CurrentMode == PLAY_TYPE.PVP) {
+			if (!AccountManager.IsLocalPlayer (br.userId) && br.charId == 999 && PlayManager.CurrentMode == PLAY_TYPE.PVP) {
 				List<string> dataList = CreatureUnlockData.GetAvailableCreatures (PvPData.Current.ai_creature_stage);
 
 				int ailvMin = PvPData.Current.ai_level_min;

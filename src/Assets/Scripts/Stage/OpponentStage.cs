@@ -111,8 +111,8 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
         UnityEventManager.StartListeningPacketEvent("OnPacket", OnPacket);
 
-        for (int i = 0; i < ZenbeVik.AvailableGems.Count; i++)
-            usingColors.Add(ItemDef.GetColor(ZenbeVik.AvailableGems[i]));
+        for (int i = 0; i < PlayManager.AvailableGems.Count; i++)
+            usingColors.Add(ItemDef.GetColor(PlayManager.AvailableGems[i]));
 
         destroyingItems = 0;
         droppingItems = 0;
@@ -142,7 +142,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
         if (oppState == GAME_STATE.WAITING_AI_SWAP)
         {
-            if (ZenbeVik.WithAI)        state = oppState;
+            if (PlayManager.WithAI)        state = oppState;
             else                         state = GAME_STATE.WAITING_USER_SWAP;
         }
         else
@@ -184,7 +184,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
     int _tweenAiCam = -1;
     public void ToggleCamera()
     {
-        if (ZenbeVik.IsPvE)
+        if (PlayManager.IsPvE)
             return;
 
         if (aiCam == null)        return;
@@ -603,7 +603,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
             dropTime++;
         }
 
-        if (ZenbeVik.IsSeeSawPlay && _sendDamage > 0)
+        if (PlayManager.IsSeeSawPlay && _sendDamage > 0)
         {
             if (_comboCount > 1)
             {
@@ -640,7 +640,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
             SwapTransaction.activeOppTx--;
 
-            if (ZenbeVik.IsSeeSawPlay)
+            if (PlayManager.IsSeeSawPlay)
             {
                 NetworkSender.SendPlayerStateAI(_oppChar.CurrentScore, _oppChar.CurrentMoves <= 0 ? 0 : _oppChar.CurrentMoves - 1, _sendDamage);
                 _sendDamage = 0;
@@ -683,8 +683,8 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
         if (state == GAME_STATE.WAITING_AI_SWAP)
             StartCoroutine("CheckAI");
 
-        if (ZenbeVik.IsSinglePlay ||
-            ZenbeVik.WithAI)
+        if (PlayManager.IsSinglePlay ||
+            PlayManager.WithAI)
             ReGenerateHpLayer();
     }
 
@@ -828,7 +828,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
             newNode.GenerateItem(SceneSingleton<AIPowerUpController>.Instance.GetRandomItem());
         }
 
-        if (ZenbeVik.IsSeeSawDuel &&
+        if (PlayManager.IsSeeSawDuel &&
             _oppChar.CurrentMoves <= 0 && 
             ItemDef.IsNormal(newNode.item.type) && 
             RandomRange(0, 100) < (100 * Singleton<Configure>.Instance.PVPTimerGemProb))
@@ -1246,7 +1246,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
 
             Invoke("OnCreatureDamaged", 0.8f);
 
-            if (ZenbeVik.IsSeeSawDuel)
+            if (PlayManager.IsSeeSawDuel)
             {
                 _oppChar.CurrentMoves = rPkt.nMoves;
                 SceneSingleton<UIController>.Instance.UpdateMoves();
@@ -2297,7 +2297,7 @@ public partial class OpponentStage : SceneSingleton<OpponentStage>
         if (state == GAME_STATE.GAME_OVER)
             return false;
 
-        if (ZenbeVik.IsSeeSawDuel &&
+        if (PlayManager.IsSeeSawDuel &&
             _localChar.CurrentMoves <= 0)
         {
             if (_oppChar.CurrentScore > _localChar.CurrentScore)

@@ -148,7 +148,7 @@ public class PowerUpController : SceneSingleton<PowerUpController>
 
     void CalculateSpawnGems()
     {
-        if (ZenbeVik.IsPvE && PvEData.Current.removeGems.Count > 0)
+        if (PlayManager.IsPvE && PvEData.Current.removeGems.Count > 0)
         {
             for (int i = 0; i < PvEData.Current.removeGems.Count; i++)
             {

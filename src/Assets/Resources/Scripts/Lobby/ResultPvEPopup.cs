@@ -84,7 +84,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
         {
             AudioManager.Instance.ShowTrophyAudio();
 
-            if (ZenbeVik.IsSeeSawDuel == false)
+            if (PlayManager.IsSeeSawDuel == false)
             {
                 goWinStage.SetActive(true);
             } else
@@ -106,7 +106,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
             }
         } else
         {
-			if(ZenbeVik.IsTestMode == true)
+			if(PlayManager.IsTestMode == true)
             {
                 failIconText.text = "[DEBUG MODE]";
             } else
@@ -159,13 +159,13 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
             UICollection col = goc.GetComponent<UICollection>();
             if (col != null)
             {
-                if(ZenbeVik.IsSeeSawDuel == false)
+                if(PlayManager.IsSeeSawDuel == false)
                 {
                     UICollection info = SceneSingleton<UIController>.Instance.GetObjective(i);
 
                     col.icon.sprite = info.icon.sprite;
 
-                    if(ZenbeVik.IsSeeSawSingle == true)
+                    if(PlayManager.IsSeeSawSingle == true)
                     {
                         goObjectiveBacking.gameObject.SetActive(false);
                         col.transform.localScale = Vector3.one * 2.0f;
@@ -173,7 +173,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
 
                     if (info.IsCompleted == true)
                     {
-                        if(ZenbeVik.IsSeeSawSingle == true)
+                        if(PlayManager.IsSeeSawSingle == true)
                         {
                             goal.text = LocalizationData.Get("MSG_BLIGHT_DEFEATED");
                             col.goCompleted.transform.localScale = Vector3.one * 0.5f;
@@ -184,7 +184,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
                     }
                     else
                     {
-                        if (ZenbeVik.IsSeeSawSingle == true)
+                        if (PlayManager.IsSeeSawSingle == true)
                         {
                             col.count.transform.localScale = Vector3.one * 0.5f;
                         }
@@ -212,7 +212,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
 
                 _objectives.Add(col);
 
-                if (ZenbeVik.IsSeeSawDuel == true && _bLocalWin == true)
+                if (PlayManager.IsSeeSawDuel == true && _bLocalWin == true)
                 {
                     col.goCompleted.transform.localScale = Vector3.one * 0.5f;
                     col.goCompleted.SetActive(true);
@@ -261,12 +261,12 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
                 // 도감에 이 생물이 한번도 등록이 안된 상태에서 처음으로 얻은 경우
                 if (userCreature != null && userCreature.level == 1 && userCreature.count == 1)
                 {
-                    ZenbeVik.NewCreatureReward = PvEData.Current.item_rewards[i].creature;
+                    PlayManager.NewCreatureReward = PvEData.Current.item_rewards[i].creature;
                 }
             }
             else
             {
-                ZenbeVik.NewCreatureReward = string.Empty;
+                PlayManager.NewCreatureReward = string.Empty;
             }
         }
 
@@ -308,10 +308,10 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
             AudioManager.Instance.PopupLoseAudio();
         }
 
-        if (ZenbeVik.IsSimulation == true)
+        if (PlayManager.IsSimulation == true)
         {
             Invoke("OnSimulation", 1.0f);
-        } else if(ZenbeVik.IsTestMode == false)
+        } else if(PlayManager.IsTestMode == false)
         {
             if(_bLocalWin == true)
             {
@@ -442,16 +442,16 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
     {
         if (_bLocalWin == true)
         {
-            ZenbeVik.SimulationWin++;
+            PlayManager.SimulationWin++;
         } else
         {
-            ZenbeVik.SimulationLose++;
+            PlayManager.SimulationLose++;
         }
 
         Debug.LogFormat("[SIMULATION] Stage {0}, Win {1}, Lose {2}", 
-            ZenbeVik.SimulationStage,
-            ZenbeVik.SimulationWin,
-            ZenbeVik.SimulationLose);
+            PlayManager.SimulationStage,
+            PlayManager.SimulationWin,
+            PlayManager.SimulationLose);
     
         SceneLoading.MovePlayPVE (true);
     }
@@ -469,7 +469,7 @@ public class ResultPvEPopup : BasePopup<ResultPvEPopup>
         UICollectStar.ShowPvEProgress = false;
         UICollectStar.openNextPvE = false;
 
-        if (ZenbeVik.IsTestMode == true)
+        if (PlayManager.IsTestMode == true)
         {
             SceneLoading.MovePlayPVE(true);
         } else

@@ -25,11 +25,11 @@ public class PausePopup : BasePopup<PausePopup>
                                 PvEData.Current.Title,
                                 PvEData.Current.stage_no);
 
-        if (ZenbeVik.IsTestMode == false && _bEngaged)
+        if (PlayManager.IsTestMode == false && _bEngaged)
         {
             msg.text = LocalizationData.Get("MSG_LOSE_HEART");
         }
-        else if (ZenbeVik.IsTestMode == true)
+        else if (PlayManager.IsTestMode == true)
         {
             msg.text = "[DEBUG MODE]";
         }
@@ -37,13 +37,13 @@ public class PausePopup : BasePopup<PausePopup>
         {
             msg.text = string.Empty;
         }
-        ZenbeVik.MatchPaused = true;
+        PlayManager.MatchPaused = true;
     }
 
     protected override void OnClose()
     {
         base.OnClose();
-        ZenbeVik.MatchPaused = false;
+        PlayManager.MatchPaused = false;
     }
 
 
@@ -56,7 +56,7 @@ public class PausePopup : BasePopup<PausePopup>
     public void OnQuitPressed_Old()
     {
 
-        if (!ZenbeVik.IsTestMode)
+        if (!PlayManager.IsTestMode)
         {
             if (_bEngaged) {
                 Singleton<ApiSender>.Instance.P_USER_FINISH_PVE_STAGE(PvEData.Current.stage_no,
@@ -97,7 +97,7 @@ public class PausePopup : BasePopup<PausePopup>
         }
         else
         { 
-            if (ZenbeVik.IsTestMode == false)
+            if (PlayManager.IsTestMode == false)
             {
 
 

@@ -68,7 +68,7 @@ public class AIPowerUpController : SceneSingleton<AIPowerUpController>
     }
     private void CalculateSpawnGems()
     {
-        if(ZenbeVik.IsPvE && PvEData.Current.removeGems.Count>0)
+        if(PlayManager.IsPvE && PvEData.Current.removeGems.Count>0)
         {
             for(int i=0; i < PvEData.Current.removeGems.Count;i++)
             {

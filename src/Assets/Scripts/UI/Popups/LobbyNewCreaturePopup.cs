@@ -44,11 +44,11 @@ public class LobbyNewCreaturePopup : BasePopup<LobbyNewCreaturePopup>
 	{
 		if (_popup != null)
 		{
-			if (!string.IsNullOrEmpty(ZenbeVik.NewCreatureReward))
+			if (!string.IsNullOrEmpty(PlayManager.NewCreatureReward))
 			{
-				_popup.ReloadInfo(ZenbeVik.NewCreatureReward);
+				_popup.ReloadInfo(PlayManager.NewCreatureReward);
 				_popup.OpenPopup(callback);
-				ZenbeVik.NewCreatureReward = string.Empty;
+				PlayManager.NewCreatureReward = string.Empty;
 			}
 			else
 			{

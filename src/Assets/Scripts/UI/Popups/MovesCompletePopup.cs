@@ -29,7 +29,7 @@ public class MovesCompletePopup : BasePopup<MovesCompletePopup>
 	//------------------------------------------
 	public void ClosePressed()
 	{
-		if (!UIController.IsMinimapOpen && !ZenbeVik.IsPvE)
+		if (!UIController.IsMinimapOpen && !PlayManager.IsPvE)
 		{
 			OpponentStage.Instance.ToggleCamera();
 		}

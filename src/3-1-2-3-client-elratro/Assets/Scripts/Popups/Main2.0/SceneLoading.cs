@@ -54,7 +54,7 @@ public class SceneLoading : Singleton<SceneLoading>
 	public static void MovePlay()
 	{
 		if (_instance != null) {
-			ZenbeVik.SetMode(PLAY_TYPE.PVP, false);
+			PlayManager.SetMode(PLAY_TYPE.PVP, false);
 
 			_instance.OpenPopup("3.Play");
 		}
@@ -62,7 +62,7 @@ public class SceneLoading : Singleton<SceneLoading>
 
 	public static void MovePlayPVE(bool bTestMode = false) {
 		if (_instance != null) {
-			ZenbeVik.SetMode(PLAY_TYPE.PVE, bTestMode);
+			PlayManager.SetMode(PLAY_TYPE.PVE, bTestMode);
 
 			_instance.OpenPopup("3.Play");
 		}
@@ -72,7 +72,7 @@ public class SceneLoading : Singleton<SceneLoading>
 	{
 		if (_instance != null) {
 			AccountManager.CurrentUser.QualifyRoundPlayed = true;
-			ZenbeVik.SetMode(PLAY_TYPE.PVP_QUALIFY, false);
+			PlayManager.SetMode(PLAY_TYPE.PVP_QUALIFY, false);
 
 			_instance.OpenPopup("3.Play");
 		}

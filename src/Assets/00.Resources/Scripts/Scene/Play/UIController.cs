@@ -117,7 +117,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public static void ActivateMinimap()
 	{
-		if( ZenbeVik.IsSeeSawDuel == false )
+		if( PlayManager.IsSeeSawDuel == false )
 		{
 			return;
 		}
@@ -142,7 +142,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public static void DeActivateMinimap()
 	{
-		if( ZenbeVik.IsSeeSawDuel == false )
+		if( PlayManager.IsSeeSawDuel == false )
 		{
 			return;
 		}
@@ -237,7 +237,7 @@ public class UIController : SceneSingleton<UIController>
 				}
 			}
 			
-			if( ZenbeVik.IsSeeSawDuel == false )
+			if( PlayManager.IsSeeSawDuel == false )
 			{
 				newOppTeamSlots[i].gameObject.SetActive( false );
 			}
@@ -480,27 +480,27 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public void Show()
 	{
-		if( ZenbeVik.IsSeeSawDuel == false )
+		if( PlayManager.IsSeeSawDuel == false )
 		{
 			goSeeSaw.SetActive( false );
 			goPuzzle.SetActive( true );
 			goDamage.SetActive( false );
 			
-			if( ZenbeVik.LimitType == LIMIT_TYPE.TURN )
+			if( PlayManager.LimitType == LIMIT_TYPE.TURN )
 			{
 				timesText.gameObject.SetActive( false );
 				movesText.gameObject.SetActive( true );
 				limitText.text = LocalizationData.Get( "LABEL_MOVES_LEFT" );
-				movesText.text = string.Format( "{0}", ZenbeVik.MovesLeft );
+				movesText.text = string.Format( "{0}", PlayManager.MovesLeft );
 			}
-			else if( ZenbeVik.LimitType == LIMIT_TYPE.TIME )
+			else if( PlayManager.LimitType == LIMIT_TYPE.TIME )
 			{
 				limitText.text ="Time Left";
 				movesText.gameObject.SetActive( false );
 				timesText.gameObject.SetActive( true );
 			}
 			
-			if( ZenbeVik.IsSeeSawSingle )
+			if( PlayManager.IsSeeSawSingle )
 			{
 				oppDamageText.enabled = false;
 				if( PvEData.Current != null )
@@ -544,7 +544,7 @@ public class UIController : SceneSingleton<UIController>
 			}
 		}
 		
-		if (ZenbeVik.IsPvE)
+		if (PlayManager.IsPvE)
 		{
 			InitObjectives();
 		}
@@ -572,7 +572,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public void RunMoves()
 	{
-		if( ZenbeVik.IsSeeSawDuel == false )
+		if( PlayManager.IsSeeSawDuel == false )
 		{
 			goMoves.SetActive( true );
 			goMoves.GetComponent<RectTransform>().DOAnchorPosX( 0, 0.5f );
@@ -649,14 +649,14 @@ public class UIController : SceneSingleton<UIController>
 	public void InitTimer()
 	{
 		float fInitialTime = 0f;
-		if( ZenbeVik.IsSeeSawDuel )
+		if( PlayManager.IsSeeSawDuel )
 		{
-			fInitialTime = ZenbeVik.DuelPlayTimeLeft;
+			fInitialTime = PlayManager.DuelPlayTimeLeft;
 			minimapTitle.text = string.Format( "{0}:{1:D2}", (int)(fInitialTime / 60), (int)(fInitialTime % 60) );
 		}
 		else
 		{
-			fInitialTime = ZenbeVik.PvETimeLeft;
+			fInitialTime = PlayManager.PvETimeLeft;
 			timesText.text = string.Format( "{0}:{1:D2}", (int)(fInitialTime / 60), (int)(fInitialTime % 60) );
 		}
 	}
@@ -665,14 +665,14 @@ public class UIController : SceneSingleton<UIController>
 	public void SetTimer()
 	{
 		float fInitialTime = 0f;
-		if( ZenbeVik.IsSeeSawDuel )
+		if( PlayManager.IsSeeSawDuel )
 		{
-			fInitialTime = ZenbeVik.CurrentTimeLeft;
+			fInitialTime = PlayManager.CurrentTimeLeft;
 			minimapTitle.text = string.Format( "{0}:{1:D2}", (int)(fInitialTime / 60), (int)(fInitialTime % 60) );
 		}
 		else
 		{
-			fInitialTime = ZenbeVik.CurrentTimeLeft;
+			fInitialTime = PlayManager.CurrentTimeLeft;
 			timesText.text = string.Format( "{0}:{1:D2}", (int)(fInitialTime / 60), (int)(fInitialTime % 60) );
 		}
 	}
@@ -680,7 +680,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public void StartTimerUpdate()
 	{
-		if( ZenbeVik.LimitType == LIMIT_TYPE.TIME )
+		if( PlayManager.LimitType == LIMIT_TYPE.TIME )
 		{
 			_pveEngaged = true;
 		}
@@ -710,7 +710,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	void RunTimer()
 	{
-		float fTimeUp = ZenbeVik.CurrentTimeLeft;
+		float fTimeUp = PlayManager.CurrentTimeLeft;
 		
 		minimapTitle.text = string.Format( "{0}:{1:D2}", (int)(fTimeUp / 60), (int)(fTimeUp % 60) );
 		timesText.text = string.Format( "{0}:{1:D2}", (int)(fTimeUp / 60), (int)(fTimeUp % 60) );
@@ -721,19 +721,19 @@ public class UIController : SceneSingleton<UIController>
 			_timerWarning = true;
 		}
 		
-		if( ZenbeVik.LimitType == LIMIT_TYPE.TIME && ZenbeVik.IsSeeSawDuel == false )
+		if( PlayManager.LimitType == LIMIT_TYPE.TIME && PlayManager.IsSeeSawDuel == false )
 		{
 			if( SceneSingleton<PlayStage>.Instance.IsLevelCompleted() )
 			{
 				NetworkSender.SendPlayerWin( 1 );
 			}
-			else if( ZenbeVik.IsTimeOver == true )
+			else if( PlayManager.IsTimeOver == true )
 			{
 				NetworkSender.SendPlayerWinAI( 1 );
 			}	
 		}
 		
-		if( ZenbeVik.IsSeeSawDuel == true )
+		if( PlayManager.IsSeeSawDuel == true )
 		{
 			if( fTimeUp < 16f )
 			{
@@ -774,7 +774,7 @@ public class UIController : SceneSingleton<UIController>
 					NetworkSender.SendPlayerWinAI( 1 );
 				}
 			}
-			else if( ZenbeVik.IsTimeOver == true )
+			else if( PlayManager.IsTimeOver == true )
 			{
 				// set winner
 				if( _localChar.CurrentScore > _oppChar.CurrentScore )
@@ -790,7 +790,7 @@ public class UIController : SceneSingleton<UIController>
 					NetworkSender.SendPlayerWinAI( 1 );
 				}
 			}
-			else if( ZenbeVik.IsDuelOverTime == true )
+			else if( PlayManager.IsDuelOverTime == true )
 			{
 				goOverTimeIcon.SetActive( true );
 				goLocalOverTime.SetActive( true );
@@ -822,7 +822,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public void ShowDamageGrowIn()
 	{
-		if( ZenbeVik.IsSeeSawSingle )
+		if( PlayManager.IsSeeSawSingle )
 		{
 		    goDamage.SetActive( true );
 			
@@ -931,7 +931,7 @@ public class UIController : SceneSingleton<UIController>
 		}
 		
 		UICollection collectTarget = null;
-		if( ZenbeVik.IsSeeSawSingle )
+		if( PlayManager.IsSeeSawSingle )
 		{
 			collectTarget = GetObjectiveDamage();
 			if( collectTarget != null )
@@ -976,7 +976,7 @@ public class UIController : SceneSingleton<UIController>
 				
 				LeanTween.scale(localDamageIcon, Vector3.one*1.2f, 0.2f).setLoopPingPong(1);
 				
-				if( ZenbeVik.IsSeeSawSingle )
+				if( PlayManager.IsSeeSawSingle )
 				{
 					if( collectTarget != null )
 					{
@@ -1021,7 +1021,7 @@ public class UIController : SceneSingleton<UIController>
 	//---------------------------------------------------------------------------------------------
 	public void UpdateMoves()
 	{
-		if( ZenbeVik.IsSeeSawDuel )
+		if( PlayManager.IsSeeSawDuel )
 		{
 			pvpLocalMoveText.text = string.Format( "{0}", _localChar.CurrentMoves );
 			if( _localChar.CurrentMoves < 4 )
@@ -1041,11 +1041,11 @@ public class UIController : SceneSingleton<UIController>
 				}
 			}
 		}
-		else if( ZenbeVik.LimitType == LIMIT_TYPE.TURN )
+		else if( PlayManager.LimitType == LIMIT_TYPE.TURN )
 		{
 			_pveEngaged = true;
-			movesText.text = string.Format( "{0}", ZenbeVik.MovesLeft );
-			if( _movesWarning == false && ZenbeVik.MovesLeft < 5 )
+			movesText.text = string.Format( "{0}", PlayManager.MovesLeft );
+			if( _movesWarning == false && PlayManager.MovesLeft < 5 )
 			{
 				movesText.DOColor( new Color( 1f, 0f, 0f ), 0.5f ).SetLoops( -1, LoopType.Yoyo );
 				_movesWarning = true;

@@ -197,7 +197,7 @@ public class SproutCharacter
 
 
         // PVP가 아닌 스토리 PVE일 때는 stage csv에서 타일설정값 가져오기 (C)
-        if (!ZenbeVik.IsSeeSawPlay)
+        if (!PlayManager.IsSeeSawPlay)
         {
             currentAttackLayouts = Singleton<LevelLoader>.Instance.objLayerData;
         }       

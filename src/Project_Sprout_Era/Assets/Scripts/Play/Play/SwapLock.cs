@@ -6,7 +6,7 @@ public static class SwapLock
 	{
 		get
 		{
-            if (ZenbeVik.LimitType == LIMIT_TYPE.TURN && ZenbeVik.MovesLeft <= 0)
+            if (PlayManager.LimitType == LIMIT_TYPE.TURN && PlayManager.MovesLeft <= 0)
             {
                 return false;
             }

@@ -153,8 +153,8 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
 
         goMedal.SetActive(false);
 
-        if (ZenbeVik.CurrentMode == PLAY_TYPE.PVP || ZenbeVik.CurrentMode == PLAY_TYPE.PVP_QUALIFY) {
-            if (_bLocalWin && ZenbeVik.CurrentMode != PLAY_TYPE.PVP_QUALIFY) {
+        if (PlayManager.CurrentMode == PLAY_TYPE.PVP || PlayManager.CurrentMode == PLAY_TYPE.PVP_QUALIFY) {
+            if (_bLocalWin && PlayManager.CurrentMode != PLAY_TYPE.PVP_QUALIFY) {
                 AccountManager.CurrentUser.consecutiveWin++;
                 AccountManager.CurrentUser.consecutiveLoss = 0;
             }
@@ -163,8 +163,8 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
                 AccountManager.CurrentUser.consecutiveLoss++;
             }
 
-            ZenbeVik.MatchEndSec = Time.realtimeSinceStartup;
-            float duration = ZenbeVik.MatchDuration;
+            PlayManager.MatchEndSec = Time.realtimeSinceStartup;
+            float duration = PlayManager.MatchDuration;
             int minutes = (int)(duration / 60.0f);
             int seconds = (int)(duration % 60.0f);
             matchDurationText.text = string.Format("Time: {0}m {1}s", minutes, seconds);
@@ -174,7 +174,7 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
             Debug.LogFormat("MEDAL COUNT = {0}", medalCntDelta);
 
             //if local player is Qualifying round, medals count boosted. 
-            if (QualifyRound.IsAvailable && ZenbeVik.CurrentMode == PLAY_TYPE.PVP_QUALIFY) {
+            if (QualifyRound.IsAvailable && PlayManager.CurrentMode == PLAY_TYPE.PVP_QUALIFY) {
                 int bouns = (int)Mathf.Min((_localPlayer.CurrentScore - 900f) / 167f * 5f, 46f);
                 medalCntDelta += (bouns <= 0) ? 0 : bouns;
                 Debug.LogFormat("MEDAL COUNT + BOUNS = {0}", medalCntDelta);
@@ -291,7 +291,7 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
                 _oppPlayer.userCreatures.Count > 2 ? _oppPlayer.userCreatures[2].cData.name : "0");
 
                 string arenaNumber = string.Format("arena_{0:D2}", AccountManager.CurrentUser.PvpTier);
-                string aiNickName = ZenbeVik.WithAI ? AiData.Current.name : "none";
+                string aiNickName = PlayManager.WithAI ? AiData.Current.name : "none";
 
                 string opponentUserId = (_oppPlayer.userId == "TESTER_ID" || _oppPlayer.userId == "PVP") ? "PVP_AI" : _oppPlayer.userId;
 
@@ -301,7 +301,7 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
 
                 string pvp_result_event = "c_pvp_result";
                 var _pvp_param_dict = new Dictionary<string, object> {
-                    { "is_AI", ZenbeVik.WithAI},
+                    { "is_AI", PlayManager.WithAI},
                     { "my_score", _localPlayer.CurrentScore},
                     { "opp_score", _oppPlayer.CurrentScore},
                     { "my_medal", _localMedal},
@@ -315,7 +315,7 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
                 Analytics.CustomEvent(pvp_result_event, _pvp_param_dict);
 
                 string unity_pvp_result_event = "c_pvp_result";
-                object[] unity_pvp_args = { opponentUserId, ZenbeVik.WithAI, _localPlayer.CurrentScore, _oppPlayer.CurrentScore,
+                object[] unity_pvp_args = { opponentUserId, PlayManager.WithAI, _localPlayer.CurrentScore, _oppPlayer.CurrentScore,
                     _localMedal, _oppMedal, squad_creature_levels_mine, squad_creature_levels_other, _localPlayer.TotalDamages, PlayStage.Instance.swapSuccessCnt, duration , arenaNumber, aiNickName};
                 string[] unity_pvp_args_key = { "c_opp_user_id", "c_is_ai_user", "c_my_total_score", "c_opp_total_score",
                     "c_my_medal_cnt", "c_opp_medal_cnt", "c_my_squad", "c_opp_squad", "c_opp_creature_damage", "c_swipe_match", "c_match_duration", "c_arena_no", "c_ai_name"};
@@ -340,8 +340,8 @@ public class ResultWinPopup : BasePopup<ResultWinPopup>
                 Fabric.Answers.Answers.LogCustom(unity_device_info_event, _unity_device_info_param_dict);
             });
         }
-        else if (ZenbeVik.CurrentMode == PLAY_TYPE.PVE) {
-            if (!ZenbeVik.IsTestMode) {
+        else if (PlayManager.CurrentMode == PLAY_TYPE.PVE) {
+            if (!PlayManager.IsTestMode) {
                 Singleton<ApiSender>.Instance.P_USER_FINISH_PVE_STAGE(PvEData.Current.stage_no, _bLocalWin, 0, 0, 0, 0, 0, 0,
                 (JSONObject recv) => {
                     int n = (int)recv["errno"].n;

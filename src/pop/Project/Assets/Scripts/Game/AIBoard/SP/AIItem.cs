@@ -522,9 +522,9 @@ public class AItem : MonoBehaviour
     public void GenerateColor(ITEM_TYPE except)
     {
         List<ITEM_TYPE> possibleGems = new List<ITEM_TYPE>();
-        for(int i = 0; i < ZenbeVik.AvailableGems.Count; i++)
+        for(int i = 0; i < PlayManager.AvailableGems.Count; i++)
         {
-            ITEM_TYPE gem = ZenbeVik.AvailableGems[i];
+            ITEM_TYPE gem = PlayManager.AvailableGems[i];
             ANode item = null;
             bool isPossible = true;
 
@@ -555,8 +555,8 @@ public class AItem : MonoBehaviour
             }
         }
 
-        int idx = OpponentStage.RandomRange(0, ZenbeVik.AvailableGems.Count);
-        ITEM_TYPE result = ZenbeVik.AvailableGems[idx];
+        int idx = OpponentStage.RandomRange(0, PlayManager.AvailableGems.Count);
+        ITEM_TYPE result = PlayManager.AvailableGems[idx];
 
         if(possibleGems.Count > 0)
         {
@@ -565,7 +565,7 @@ public class AItem : MonoBehaviour
 
         if(result == except)
         {
-            result = ZenbeVik.AvailableGems[(idx + 1) % ZenbeVik.AvailableGems.Count];
+            result = PlayManager.AvailableGems[(idx + 1) % PlayManager.AvailableGems.Count];
         }
 
         node.ChangeItem(result);
