@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Issue 13: the player's account jobs: logging in with the server down, changing the name, the settings.
+// The player's account jobs: logging in with the server down, changing the name, the settings.
 public class AccountJobTests
 {
 	// From a fresh start to the lobby, the greeting closed.

@@ -20,7 +20,7 @@ public class DailyJobTests
 			"press GachaStage.chestButton.OnMouseUp\nwait 1.5\npress NewCreaturePopup.OnClosePressed\n", 8)) + "press GachaPopup.OnClosePressed\nwait 1\n";
 	}
 
-	// Issue 13 item 10: the daily spin: on a desktop the video ad counts as watched at once, USER_SET_DAILY_SPIN turns the
+	// The daily spin: on a desktop the video ad counts as watched at once, USER_SET_DAILY_SPIN turns the
 	// wheel and its prize (gold, gems or a chest to open) is credited; closing with one spin left asks first; then the timer.
 	[Fact]
 	public void DailySpinCreditsTheWheelsPrize()
@@ -52,7 +52,7 @@ public class DailyJobTests
 		Assert.DoesNotContain("GachaStage/txtRemainging: Tap to open", s[1]);
 	}
 
-	// Issue 13 item 11: the daily quests: the list; "Open 2 chests" (quest 114, counted by QuestManager.Complete when the lobby's
+	// The daily quests: the list; "Open 2 chests" (quest 114, counted by QuestManager.Complete when the lobby's
 	// star chest opens) can't be claimed until done, then USER_SET_DAILY_QUEST_CLAIM pays its gems and leaves an empty slot
 	// with the time to the next quest; forfeiting asks in ConfirmPopup, then USER_SET_DAILY_QUEST_FORFEIT drops the quest.
 	// The server's draws are seeded so that the new account's quests are Treasure Hunter (114), Water Team and Shopper.
@@ -80,7 +80,7 @@ public class DailyJobTests
 		Assert.Matches(@"UIQuests/questList1/goEmpty/remainTime: 3 h 5\d m", s[4]);
 	}
 
-	// Issue 15 item 3: the app review opens the store's address; a duel's start loads an interstitial ad (PlayManager.SetMode).
+	// The app review opens the store's address; a duel's start loads an interstitial ad (PlayManager.SetMode).
 	// (The rewarded video, watched at once on a desktop, is the daily spin's: DailySpinCreditsTheWheelsPrize.)
 	[Fact]
 	public void AppReviewOpensTheStoreAndADuelLoadsAnAd()

@@ -8,7 +8,7 @@ public class LobbyTests
 	public const string ToLobby = "wait 5\npress UIController.OnPausePressed\npress PausePopup.OnQuitPressed\nwait 3\n"
 		+ "press LobbyStage.OnSettingPressed\npress SettingPopup.OnCompletePvEFTUEPressed\nwait 8\n";
 
-	// Issue 13 item 4: the top bar, the chest slots, the hearts with their timer, the greeting (at stage 20 the tutorial's step) and the team.
+	// The top bar, the chest slots, the hearts with their timer, the greeting (at stage 20 the tutorial's step) and the team.
 	[Fact]
 	public void LobbyShowsTopBarHeartsGreetingAndTeam()
 	{

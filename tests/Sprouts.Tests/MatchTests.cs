@@ -26,7 +26,7 @@ public class MatchTests
 
 	static string Last(string output) { return output.Substring(output.LastIndexOf("[screen] scene:")); }
 
-	// Issue 13 item 2: a new account plays PvE stage 1 as the tutorial and wins it; the result is sent, then the lobby's name
+	// A new account plays PvE stage 1 as the tutorial and wins it; the result is sent, then the lobby's name
 	// step (the player types a name, USER_CHANGE_NAME) and the lobby with the new name follow.
 	[Fact]
 	public void TutorialIsWonAndLeadsToTheLobby()
@@ -37,7 +37,7 @@ public class MatchTests
 		Assert.Contains("[screen] popups: ResultPvEPopup", output);
 		Assert.Contains("[screen] text ResultPvEPopup/Popup/WinStage/WinText: Stage clear!", output);
 		Assert.Contains("\"pveStage\":1,", account);
-		// Issue 19 item 1: back in the lobby the stage's star flies to the top bar before the name step
+		// Back in the lobby the stage's star flies to the top bar before the name step
 		Assert.Contains("[screen] text UITopStar/gachaRemain: 1/10", output.Split("> press FTUEChangeName")[0]);
 		Assert.Contains("\"name\":\"Sprig\"", account);
 		Assert.Contains("[screen] text FTUEPopup/Part1/Step1/Chat: FTUE_LOBBY_1_1_1", output);
@@ -49,7 +49,7 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/userGold: 225", lobby);
 	}
 
-	// Issue 14 item 2: a stage started from the lobby spends a heart; quitting it once engaged loses it, and the loss is sent.
+	// A stage started from the lobby spends a heart; quitting it once engaged loses it, and the loss is sent.
 	[Fact]
 	public void StageFromTheLobbyIsLostAndTheResultSent()
 	{
@@ -62,7 +62,7 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/lifeStatus: 4", Last(output));
 	}
 
-	// Issue 14 item 1: with no hearts left (the account the server kept is given none, the next due in 25 minutes) the stage
+	// With no hearts left (the account the server kept is given none, the next due in 25 minutes) the stage
 	// isn't started: the server refuses it (-2014) and LifeRefillPopup comes instead, with the time to the next heart.
 	[Fact]
 	public void NoHeartsBringsTheLifeRefillInstead()
@@ -80,7 +80,7 @@ public class MatchTests
 		Assert.Contains("\"hearts\":0,", File.ReadAllText(Path.Combine(data, "api-server.json")));
 	}
 
-	// Issue 14 item 2: pausing a stage before the first move and quitting gives the heart back.
+	// Pausing a stage before the first move and quitting gives the heart back.
 	[Fact]
 	public void PauseAndQuitRestoresTheHeart()
 	{
@@ -92,7 +92,7 @@ public class MatchTests
 		Assert.Contains("[screen] text LobbyStage/lifeStatus: 5", lobby);
 	}
 
-	// Issue 21: an account at stage 19 (the server's saved state set so, standing in for stages 11-19) wins stage 20, the second
+	// An account at stage 19 (the server's saved state set so, standing in for stages 11-19) wins stage 20, the second
 	// map's last, by play; back in the lobby, the new creature shown, the stage-20 tutorial takes it through its six steps (a tap
 	// completes a step's text, the next closes it), the sixth pressing the battle button, into the first qualifying round.
 	[Fact]
@@ -111,7 +111,7 @@ public class MatchTests
 		Assert.Contains("funnel_step=arena_qr1_start", output);
 	}
 
-	// Issue 24: an account at stage 9 plays Plains 10, the timed boss duel (about 90 s from its start, some 10 s after the battle button),
+	// An account at stage 9 plays Plains 10, the timed boss duel (about 90 s from its start, some 10 s after the battle button),
 	// and makes no move until well past its end (the result shows some 103 s after the button): the boss scores alone and wins at time
 	// over; one result, the stage lost and not sent.
 	[Fact]
@@ -126,7 +126,7 @@ public class MatchTests
 		Assert.Contains("\"pveStage\":9,", File.ReadAllText(Path.Combine(data, "api-server.json")));
 	}
 
-	// Issue 14 item 3: a qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
+	// A qualifying round is a single play against the scripted AI; the result is shown and sent, and the lobby
 	// shows the qualifier progress (wins of 5). The first round is passed by the game's own test tool (PvPTools); the way into it
 	// by play is StageTwentyWonLeadsTheLobbyTutorialIntoTheQualifyRound. The moves stop before the duel's end (the last swap some 80 s
 	// after the battle press, the duel over at its clock some 102 s after it); nothing is pressed until the result screen.

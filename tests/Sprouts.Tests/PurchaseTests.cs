@@ -76,7 +76,7 @@ public class PurchaseTests : IDisposable
 		Assert.Equal(gems + bought, AccountManager.CurrentUser.CurrentGem);
 	}
 
-	// Issue 15: the starter pack (from stage 15) and the shop's in-app item, paid by the test: the package's chest opens in the
+	// The starter pack (from stage 15) and the shop's in-app item, paid by the test: the package's chest opens in the
 	// gacha with its creatures, gold and gems, the next package is offered; the shop item's gems arrive.
 	[Fact]
 	public void PaidStarterPackOpensItsChestAndShopItemBringsGems()

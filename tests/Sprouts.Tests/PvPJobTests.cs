@@ -16,7 +16,7 @@ public class PvPJobTests
 
 	static string Last(string output) { return output.Substring(output.LastIndexOf("[screen] scene:")); }
 
-	// Issue 14 item 4: online against the PvP server's AI (charId 999) to the end of the clock; the result shows the medals,
+	// Online against the PvP server's AI (charId 999) to the end of the clock; the result shows the medals,
 	// USER_FINISH_PVP_STAGE keeps them and the tier, and a win's chest comes to a slot by USER_ADD_PVP_CHEST back in the lobby.
 	[Fact]
 	public void DuelOnlineAgainstTheServersAI()
@@ -38,7 +38,7 @@ public class PvPJobTests
 		if (won) Assert.Contains("\"pendingChest\":null", account);
 	}
 
-	// Issue 14 item 4: with the servers down the duel is still played, against a local AI, to its result.
+	// With the servers down the duel is still played, against a local AI, to its result.
 	[Fact]
 	public void DuelWithTheServersDownIsPlayedAgainstALocalAI()
 	{

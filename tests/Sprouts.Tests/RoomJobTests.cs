@@ -8,7 +8,7 @@ public class RoomJobTests
 {
 	static readonly string Moves = MatchTests.Moves(3);
 
-	// Issue 14 items 5 and 6: each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
+	// Each sees the other's name; A's moves reach B (OpponentStage's move count from the relayed GC_PLAYER_STATE_NOTI).
 	// Both runs end together, after both screens: whichever holds the servers keeps them up for the other.
 	[Fact]
 	public void TwoPlayersMeetAndSeeTheOthersMovesAndEmote()
@@ -23,13 +23,13 @@ public class RoomJobTests
 		Assert.Contains("[screen] text UIController/enemyName: " + nameA, outB);
 		Assert.Contains("[screen] text UIController/pvpLocalMoveText: 30\n", outB);
 		Assert.Contains("[screen] text UIController/pvpOppMoveText: 2", outB);
-		// Issue 20: both get the same start board, so each of A's three hinted swaps (each sent once its matches are done) is
+		// Both get the same start board, so each of A's three hinted swaps (each sent once its matches are done) is
 		// replayed on B's OpponentStage as a match, as on A's own board: a replayed swap that matches runs B's destroy loop to its end
 		// at least once (more where its matches clear adjacent tiles or set off a power gem, which start another run); one that doesn't
 		// is swapped back and runs none
 		Assert.Equal(4, outA.Split("SendPlayerState ").Length);
 		Assert.True(outB.Split("No More GetMatches or Destroy on bottom").Length >= 4);
-		// Issue 14 item 6: A's emote, sent as CG_GAME_CHAT_REQ and relayed, shows on B's side (ChatPopup.Recv)
+		// A's emote, sent as CG_GAME_CHAT_REQ and relayed, shows on B's side (ChatPopup.Recv)
 		Assert.Contains("[screen] text ChatPopup/Recv/Text: Hello there!", outB);
 	}
 }

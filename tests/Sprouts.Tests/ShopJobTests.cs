@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Issue 13 items 7-9, from the lobby LobbyTests.ToLobby reaches (545 gold, 20 gems, 5 hearts, 20 stars).
+// The shop jobs, from the lobby LobbyTests.ToLobby reaches (545 gold, 20 gems, 5 hearts, 20 stars).
 public class ShopJobTests
 {
 	const string Lobby = LobbyTests.ToLobby + "press GreetingPopup.OnClosePressed\n";
@@ -32,7 +32,7 @@ public class ShopJobTests
 		return int.Parse(Regex.Match(screen, "UITop" + name + "/user" + name + ": ([\\d,]+)").Groups[1].Value.Replace(",", ""));
 	}
 
-	// Item 7: the star chest (20 stars); a duel's win (the game's own PvPTools) brings a chest to a slot, unlocked its timer runs;
+	// The star chest (20 stars); a duel's win (the game's own PvPTools) brings a chest to a slot, unlocked its timer runs;
 	// a second one opens at once for 18 gems; once the 3 hours are past (the server's unlock time moved back) the first opens free.
 	[Fact]
 	public void ChestsOpenOnTheGachaStage()
@@ -49,7 +49,7 @@ public class ShopJobTests
 		Assert.Contains("text LobbyStage/gachaButtons0/gachaRemain: Tap to unlock", Screen(output, 4));
 		Assert.Contains("text ChestInfoPopup/title: Wooden Chest", Screen(output, 3));
 		Assert.Contains("text ChestInfoPopup/unlockTime: 3 H", Screen(output, 3));
-		// Issue 19 item 2: the chest's drop rates (chests.json's rarity_0..2 of the Wooden Chest)
+		// The chest's drop rates (chests.json's rarity_0..2 of the Wooden Chest)
 		Assert.Contains("text ChestInfoPopup/Popup/chestDrop/tip/dropRate0: 70%\n[screen] text ChestInfoPopup/Popup/chestDrop/tip/dropRate1: 25%", Screen(output, 3));
 		Assert.Contains("text LobbyStage/gachaButtons0/gachaRemain: <size=40>Unlocks in</size>\\n<size=35>2 h 59 m</size>", Screen(output, 2));
 		Assert.Contains("text LobbyStage/gachaButtons1/gachaRemain: <color=#04FF6DFF>Open now</color>\\n<size=60>18<sprite", Screen(output, 2));
@@ -70,7 +70,7 @@ public class ShopJobTests
 		Assert.Contains("text UITopGem/userGem: " + (Top(Screen(output, 2), "Gem") + Reward(Screen(output, 1), "Gem")), Screen(output));
 	}
 
-	// Item 8: with 20 gems the 30-gem chest is refused and the 20-gem gold pack bought; an account with 100 gems buys the chest.
+	// With 20 gems the 30-gem chest is refused and the 20-gem gold pack bought; an account with 100 gems buys the chest.
 	[Fact]
 	public void ShopSellsGoldAndChestsForGemsAndRefusesWithoutThem()
 	{
@@ -88,7 +88,7 @@ public class ShopJobTests
 		output = HostRun.Run("wait 8\npress GreetingPopup.OnClosePressed\npress UIShopItem#1.OnPressed\nwait 0.5\npress ShopItemInfoPopup.OnClosePressed\n"
 			+ "press UIShopItem#0.OnPressed\nwait 0.5\nscreen\npress ShopItemInfoPopup.OnBuyPressed\nwait 1\nscreen\n" + OpenChest
 			+ "press GachaPopup.OnClosePressed\nwait 0.5\nscreen\nquit\n", 120, "--data", data);
-		// Issue 19 item 2: the chest's info after the gold pack's (which hides the drop rates) shows the chest's rates
+		// The chest's info after the gold pack's (which hides the drop rates) shows the chest's rates
 		Assert.Contains("text ShopItemInfoPopup/dropRate/tip/dropRate0: 60%\n[screen] text ShopItemInfoPopup/dropRate/tip/dropRate1: 30%", Screen(output, 3));
 		Assert.Contains("text GachaStage/txtRemainging: Tap to open", Screen(output, 2));
 		string results = Screen(output, 1);
@@ -96,7 +96,7 @@ public class ShopJobTests
 		Assert.Contains("text UITopGold/userGold: " + (1045 + Reward(results, "Gold")).ToString("#,0") + "\n[screen] text UITopGem/userGem: " + (70 + Reward(results, "Gem")), Screen(output));
 	}
 
-	// Item 9: a stage from the lobby left once engaged (the tutorial's steps played) costs its heart; the refill buys it back for 20 gems.
+	// A stage from the lobby left once engaged (the tutorial's steps played) costs its heart; the refill buys it back for 20 gems.
 	[Fact]
 	public void LifeRefillBuysTheHeartsBack()
 	{

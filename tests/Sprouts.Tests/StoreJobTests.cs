@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using Xunit;
 
-// Issue 15: purchases and sign-in from the lobby (the paid purchases, which only a test's own call can pay, are in PurchaseTests).
+// Purchases and sign-in from the lobby (the paid purchases, which only a test's own call can pay, are in PurchaseTests).
 public class StoreJobTests
 {
-	// Item 13: the shop's in-app gem item and the starter pack's buy, unpaid: the billing declines, the failure shows, no gems.
+	// The shop's in-app gem item and the starter pack's buy, unpaid: the billing declines, the failure shows, no gems.
 	[Fact]
 	public void UnpaidShopItemAndStarterPackShowTheFailure()
 	{
@@ -22,7 +22,7 @@ public class StoreJobTests
 		}
 	}
 
-	// Item 15: the settings' Facebook connect signs in the test identity, reads its Graph profile, connects it to the account
+	// The settings' Facebook connect signs in the test identity, reads its Graph profile, connects it to the account
 	// (the re-login with the Facebook id finds the same player), back in the lobby; then the disconnect logs in as the guest again.
 	[Fact]
 	public void FacebookConnectAndDisconnectFromSettings()

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Issue 13 items 5, 6 and 13 from the lobby by the game's own entries: the team, creature upgrades, arena tiers and the profile.
+// From the lobby by the game's own entries: the team, creature upgrades, arena tiers and the profile.
 public class TeamJobTests
 {
 	// The lobby at stage 20, its tutorial's first step where the greeting would be. The collection (UICreatureItem#n) lists the
@@ -21,7 +21,7 @@ public class TeamJobTests
 		return Regex.Matches(screen, pattern).Select(m => m.Groups[1].Value).ToArray();
 	}
 
-	// Issue 13 item 5: a team slot's Swap, then a creature of the collection; a slot's Swap, then another slot; a collection
+	// A team slot's Swap, then a creature of the collection; a slot's Swap, then another slot; a collection
 	// creature's Equip, then a slot. Logging in again shows the team the server kept (USER_SWAP_CREATURE).
 	[Fact]
 	public void SwapIntoTeamEquipAndSwapInsideTeam()
@@ -41,7 +41,7 @@ public class TeamJobTests
 		Assert.Equal(new[] { "Owl", "Axolotl", "Llama" }, All(s[5], team));
 	}
 
-	// Issue 13 item 6: the cards come from the PvE star chest (UITopStar, USER_GACHA_OPEN_PVE: 3-6 cards at random); with each owned
+	// The cards come from the PvE star chest (UITopStar, USER_GACHA_OPEN_PVE: 3-6 cards at random); with each owned
 	// creature holding one card, some creature reaches the 2 cards level 2 asks (upgrades.json), so each is tried in its CreaturePopup.
 	// Each upgrade shows UpgradePopup and costs 20 gold; the creature is level 2 and the player's xp counts one more.
 	[Fact]
@@ -61,7 +61,7 @@ public class TeamJobTests
 		Assert.Equal(upgrades, All(last, @"UICreatures/tfTexts/level: (2)\n").Length);
 	}
 
-	// Issue 13 item 6, short of gold: the account the server kept is given 10 gold, 1 gem and 6 more Owl cards (the game has no way
+	// Short of gold: the account the server kept is given 10 gold, 1 gem and 6 more Owl cards (the game has no way
 	// to spend its gold down in a test's time). Level 2 asks 20 gold: CurrencyPopup offers the 10 missing for 1 gem, the exchange
 	// (USER_EXCHANGE_DIAMOND_TO_GOLD) and the upgrade follow. Level 3 asks 50 gold for 3 gems, and with none left it is refused.
 	[Fact]
@@ -87,7 +87,7 @@ public class TeamJobTests
 		Assert.Contains("CreaturePopup/levelText: 2\n", s[3]);
 	}
 
-	// Issue 13 item 13: the arena tiers of PvPData, the highest first, with the medals each needs and its chest bonus; the profile's level and xp.
+	// The arena tiers of PvPData, the highest first, with the medals each needs and its chest bonus; the profile's level and xp.
 	[Fact]
 	public void ArenaTiersAndProfile()
 	{
