@@ -22,18 +22,17 @@ public class CreatureUnlockPopup : BasePopup<CreatureUnlockPopup>
 
 	private void Reload()
 	{
-		int num = CreatureUnlockData.UnlockStageCount();
+		int unlockCount = CreatureUnlockData.UnlockStageCount();
 		_contentRect = goContents.GetComponent<RectTransform>();
 		Vector2 cellSize = goContents.GetComponent<GridLayoutGroup>().cellSize;
 		int constraintCount = goContents.GetComponent<GridLayoutGroup>().constraintCount;
-		_contentRect.sizeDelta = new Vector2(_contentRect.sizeDelta.x, cellSize.y * Mathf.Ceil((float)num / constraintCount));
+		_contentRect.sizeDelta = new Vector2(_contentRect.sizeDelta.x, cellSize.y * Mathf.Ceil((float)unlockCount / constraintCount));
 		_contentRect.DOAnchorPosY(_contentRect.sizeDelta.y / -2f, 0f);
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < unlockCount; i++)
 		{
 			CreatureUnlockData creatureUnlockData = CreatureUnlockData.Get(i);
 			GameObject gameObject = Util.AddChild(goContents, (GameObject)Resources.Load("Prefabs/UI/List/UnlockItem"));
-			UIUnlockItem component = gameObject.GetComponent<UIUnlockItem>();
-			component.SetInfo(creatureUnlockData);
+			gameObject.GetComponent<UIUnlockItem>().SetInfo(creatureUnlockData);
 		}
 		_initialized = true;
 	}

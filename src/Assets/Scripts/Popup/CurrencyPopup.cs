@@ -36,8 +36,8 @@ public class CurrencyPopup : BasePopup<CurrencyPopup>
 	private void ReloadInfo(int demandGold)
 	{
 		_demandGold = demandGold;
-		int num = _demandGold - AccountManager.CurrentUser.CurrentGold;
-		_buyGem = Mathf.CeilToInt((float)num / 20f);
+		int shortGold = _demandGold - AccountManager.CurrentUser.CurrentGold;
+		_buyGem = Mathf.CeilToInt((float)shortGold / 20f);
 		desc.text = LocalizationData.Get("POPUP_CURRENCY_DESC");
 		price.text = $"{_buyGem}<sprite name=gem>";
 	}
@@ -71,16 +71,16 @@ public class CurrencyPopup : BasePopup<CurrencyPopup>
 		Singleton<ApiSender>.Instance.P_USER_EXCHANGE_DIAMOND_TO_GOLD(_demandGold, delegate(JSONObject recv)
 		{
 			BasePopup<LoadingPopup>.Close();
-			int num = (int)recv["errno"].n;
-			if (num == 0)
+			int errno = (int)recv["errno"].n;
+			if (errno == 0)
 			{
 				callback(confirm: true);
 			}
-			else if (num == -2005)
+			else if (errno == -2005)
 			{
 				WarningPopup.Open("ERROR_TITLE_GENERAL", "ERROR_NOT_ENOUGH_GEM");
 			}
-			else if (num == -1)
+			else if (errno == -1)
 			{
 				WarningPopup.Open("ERROR_TITLE_CONNECTION", "ERROR_CONNECTION_PURCHASE");
 			}

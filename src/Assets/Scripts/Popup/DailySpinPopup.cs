@@ -113,8 +113,7 @@ public class DailySpinPopup : BasePopup<DailySpinPopup>
 			chatBox.DOShakeScale(0.2f, 0.2f, 1, 0f, false).OnComplete(delegate
 			{
 				msg.text = LocalizationData.Get("POPUP_DAILY_SPIN_MSG2");
-				TextEffect component = msg.GetComponent<TextEffect>();
-				component.ReStartTeletype(msg.text.Length);
+				msg.GetComponent<TextEffect>().ReStartTeletype(msg.text.Length);
 			});
 			Singleton<AdManager>.Instance.ShowVideoAd(delegate(bool result)
 			{
@@ -148,14 +147,12 @@ public class DailySpinPopup : BasePopup<DailySpinPopup>
 						if (AccountManager.CurrentUser.AdViewCount == 1)
 						{
 							msg.text = LocalizationData.Get("POPUP_DAILY_SPIN_MSG3");
-							TextEffect component3 = msg.GetComponent<TextEffect>();
-							component3.ReStartTeletype(msg.text.Length);
+							msg.GetComponent<TextEffect>().ReStartTeletype(msg.text.Length);
 						}
 						else
 						{
 							msg.text = LocalizationData.Get("POPUP_DAILY_SPIN_MSG4");
-							TextEffect component4 = msg.GetComponent<TextEffect>();
-							component4.ReStartTeletype(msg.text.Length);
+							msg.GetComponent<TextEffect>().ReStartTeletype(msg.text.Length);
 						}
 					});
 					if (Result == DailySpinResult.Gold)
@@ -229,13 +226,10 @@ public class DailySpinPopup : BasePopup<DailySpinPopup>
 			return;
 		}
 		DateTime adViewAvailableTime = AccountManager.CurrentUser.AdViewAvailableTime;
-		int num = (int)(adViewAvailableTime - DateTime.UtcNow).TotalSeconds;
-		if (num > 0)
+		TimeSpan remaining = adViewAvailableTime - DateTime.UtcNow;
+		if ((int)remaining.TotalSeconds > 0)
 		{
-			TimeSpan dateTime = adViewAvailableTime - DateTime.UtcNow;
-			TimeSpan dateTime2 = adViewAvailableTime - DateTime.UtcNow;
-			int num2 = dateTime2.Seconds;
-			remainTime.text = string.Concat((int)dateTime.TotalMinutes, " ", _minText, " ", num2.ToString("d2"), " ", _secText);
+			remainTime.text = string.Concat((int)remaining.TotalMinutes, " ", _minText, " ", remaining.Seconds.ToString("d2"), " ", _secText);
 		}
 		else
 		{

@@ -153,19 +153,17 @@ public class FTUEPopup : BasePopup<FTUEPopup>
 		}
 		for (int i = 0; i < base.transform.childCount; i++)
 		{
-			FTUEPart component = base.transform.GetChild(i).GetComponent<FTUEPart>();
+			FTUEPart part = base.transform.GetChild(i).GetComponent<FTUEPart>();
 			if (lobbyFTUE)
 			{
-				bool num = SecurityPlayerPrefs.GetInt($"SPROUTS_FTUE_LOBBY_STAGE_{component.stage}", 0) != 0;
-				bool flag = false;
-				if (num != flag)
+				if (SecurityPlayerPrefs.GetInt($"SPROUTS_FTUE_LOBBY_STAGE_{part.stage}", 0) != 0)
 				{
 					continue;
 				}
 			}
-			if (component.stage != 0 && component != null)
+			if (part.stage != 0 && part != null)
 			{
-				_ftueParts.Add(component);
+				_ftueParts.Add(part);
 			}
 		}
 		if (AccountManager.CurrentUser.CompletedFTUEGacha)

@@ -39,43 +39,35 @@ public class GachaPopup : BasePopup<GachaPopup>
 		}
 		_goResultItems.Clear();
 		_bEditMyTeam = false;
-		bool flag = false;
+		bool levelUp = false;
 		if (AccountManager.CurrentUser.openGachaGold > 0)
 		{
-			GameObject gameObject = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
-			UIGachaResultItem component = gameObject.GetComponent<UIGachaResultItem>();
-			int openGachaGold = AccountManager.CurrentUser.openGachaGold;
-			bool flag2 = false;
-			component.SetInfo(GachaResult.Gold, null, openGachaGold, out flag2);
-			_goResultItems.Add(gameObject);
+			GameObject resultItem = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
+			resultItem.GetComponent<UIGachaResultItem>().SetInfo(GachaResult.Gold, null, AccountManager.CurrentUser.openGachaGold, out _);
+			_goResultItems.Add(resultItem);
 		}
 		if (AccountManager.CurrentUser.openGachaGem > 0)
 		{
-			GameObject gameObject2 = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
-			UIGachaResultItem component2 = gameObject2.GetComponent<UIGachaResultItem>();
-			int openGachaGem = AccountManager.CurrentUser.openGachaGem;
-			bool flag3 = false;
-			component2.SetInfo(GachaResult.Gem, null, openGachaGem, out flag3);
-			_goResultItems.Add(gameObject2);
+			GameObject resultItem = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
+			resultItem.GetComponent<UIGachaResultItem>().SetInfo(GachaResult.Gem, null, AccountManager.CurrentUser.openGachaGem, out _);
+			_goResultItems.Add(resultItem);
 		}
 		for (int j = 0; j < _results.Count; j++)
 		{
-			GameObject gameObject3 = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
-			UIGachaResultItem component3 = gameObject3.GetComponent<UIGachaResultItem>();
-			bool flag4 = false;
-			component3.SetInfo(GachaResult.Creature, _results[j], _results[j].getCount, out flag4);
-			if (flag4)
+			GameObject resultItem = Util.AddChild(goResult, (GameObject)Resources.Load("Prefabs/UI/List/GachaResultItem"));
+			resultItem.GetComponent<UIGachaResultItem>().SetInfo(GachaResult.Creature, _results[j], _results[j].getCount, out bool creatureLevelUp);
+			if (creatureLevelUp)
 			{
-				flag = true;
+				levelUp = true;
 				UserCreature team = AccountManager.CurrentUser.GetTeam(_results[j].name);
 				if (team != null)
 				{
 					_bEditMyTeam = true;
 				}
 			}
-			_goResultItems.Add(gameObject3);
+			_goResultItems.Add(resultItem);
 		}
-		if (flag)
+		if (levelUp)
 		{
 			goOk.SetActive(value: false);
 			goEditTeam.SetActive(value: true);

@@ -28,7 +28,7 @@ public class GreetingPopup : BasePopup<GreetingPopup>
 
 	private void ReloadInfo(int stage)
 	{
-		TextEffect component = msg.GetComponent<TextEffect>();
+		TextEffect teletype = msg.GetComponent<TextEffect>();
 		if (IsLoggedIn)
 		{
 			GreetingData greetingData = GreetingData.Get(stage);
@@ -44,28 +44,28 @@ public class GreetingPopup : BasePopup<GreetingPopup>
 			{
 				msg.text = greetingData.Message;
 				msg.gameObject.GetComponent<LocalizeText>().localizationKey = greetingData.message;
-				component.ReStartTeletype(greetingData.Message.Length);
+				teletype.ReStartTeletype(greetingData.Message.Length);
 				tapParticle.SetActive(value: true);
 				msg.ForceMeshUpdate();
-				RectTransform component2 = goChat.GetComponent<RectTransform>();
-				component2.sizeDelta = new Vector2(component2.rect.width, (float)msg.fontSize * (float)msg.textInfo.lineCount + 195f + (float)(msg.text.Split('\n').Length - 1) * msg.paragraphSpacing);
+				RectTransform chatRect = goChat.GetComponent<RectTransform>();
+				chatRect.sizeDelta = new Vector2(chatRect.rect.width, msg.fontSize * msg.textInfo.lineCount + 195f + (msg.text.Split('\n').Length - 1) * msg.paragraphSpacing);
 			}
 			IsLoggedIn = false;
 		}
 		else
 		{
-			GreetingData greetingData2 = GreetingData.Get(stage);
-			if (greetingData2 == null)
+			GreetingData greetingData = GreetingData.Get(stage);
+			if (greetingData == null)
 			{
 				ClosePopup();
 				return;
 			}
-			msg.text = greetingData2.Message;
-			component.ReStartTeletype(greetingData2.Message.Length);
+			msg.text = greetingData.Message;
+			teletype.ReStartTeletype(greetingData.Message.Length);
 			tapParticle.SetActive(value: false);
 			msg.ForceMeshUpdate();
-			RectTransform component3 = goChat.GetComponent<RectTransform>();
-			component3.sizeDelta = new Vector2(component3.rect.width, (float)msg.fontSize * (float)msg.textInfo.lineCount + 160f + (float)(msg.text.Split('\n').Length - 1) * msg.paragraphSpacing);
+			RectTransform chatRect = goChat.GetComponent<RectTransform>();
+			chatRect.sizeDelta = new Vector2(chatRect.rect.width, msg.fontSize * msg.textInfo.lineCount + 160f + (msg.text.Split('\n').Length - 1) * msg.paragraphSpacing);
 		}
 	}
 }

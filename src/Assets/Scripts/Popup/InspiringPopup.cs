@@ -20,10 +20,9 @@ public class InspiringPopup : BasePopup<InspiringPopup>
 
 	protected override void OnClose()
 	{
-		GameObject[] array = ratings;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < ratings.Length; i++)
 		{
-			array[i].SetActive(value: false);
+			ratings[i].SetActive(value: false);
 		}
 	}
 }
