@@ -39,13 +39,17 @@ public class UITopGold : SceneSingleton<UITopGold>
 
     public void AddGold(int nAddGold)
     {
-        if (_runAmount != null) StopCoroutine(_runAmount);
-        _runAmount = StartCoroutine(RunAmount(_currentGold, _currentGold + nAddGold, 1f));
+        if (_runAmount != null)
+        {
+            StopCoroutine(_runAmount);
+        }
+        int startGold = _currentGold;
+        _currentGold += nAddGold;
+        _runAmount = StartCoroutine(RunAmount(startGold, _currentGold, 1f));
     }
 
 	IEnumerator RunAmount(int start, int end, float duration)
 	{
-		_currentGold = end;
 		float diff = (float)(end - start);
 		float i=0.0f;
 		float step = 1.0f/duration;
