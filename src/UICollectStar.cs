@@ -32,11 +32,6 @@ public class UICollectStar : SceneSingleton<UICollectStar>
     {
         var startDelay = COLLECT_STAR_UNIT;
 
-        if (AddStars > 0 && gameObject.activeInHierarchy && AccountManager.CurrentUser.CurrentStar <= 0)
-        {
-            StartCoroutine(RunGetStar(startDelay));
-        }
-
         if (AccountManager.CurrentUser.CurrentStar > 0 && AddStars > 0 && gameObject.activeInHierarchy)
         {
             SceneSingleton<UITopStar>.Instance.ReloadStar(AccountManager.CurrentUser.CurrentStar - AddStars);
