@@ -45,7 +45,7 @@ public class ApiSender : Singleton<ApiSender>
                 {
                     JSONObject result = new JSONObject();
                     result.AddField("errno", ReturnCode.ERR_NETWORK);
-                    callback(result);
+                    if (callback != null) callback(result);
 
                     CheckInternet.SetOffLine();
                     return;
@@ -64,7 +64,7 @@ public class ApiSender : Singleton<ApiSender>
                     {
                         JSONObject result = new JSONObject();
                         result.AddField("errno", ReturnCode.ERR_NETWORK);
-                        callback(result);
+                        if (callback != null) callback(result);
 
                         CheckInternet.SetOffLine();
                         return;
@@ -114,7 +114,7 @@ public class ApiSender : Singleton<ApiSender>
             Debug.Log("www error : " + www.error);
             JSONObject result = new JSONObject();
             result.AddField("errno", ReturnCode.ERR_NETWORK);
-            callback(result);
+            if (callback != null) callback(result);
 
             CheckInternet.SetOffLine();
         }
@@ -131,7 +131,7 @@ public class ApiSender : Singleton<ApiSender>
             Debug.Log("Network Err");
             JSONObject result = new JSONObject();
             result.AddField("errno", ReturnCode.ERR_NETWORK);
-            callback(result);
+            if (callback != null) callback(result);
 
             CheckInternet.SetOffLine();
         }
@@ -678,7 +678,7 @@ public class ApiSender : Singleton<ApiSender>
     {
         JSONObject result = new JSONObject();
         result.AddField("errno", ReturnCode.OK);
-        callback(result);
+        if (callback != null) callback(result);
     }
 
     #endregion Define API Methods
