@@ -465,7 +465,7 @@ public class ApiSender : Singleton<ApiSender>
     public void P_USER_FINISH_PVE_STAGE(int stageNumber, bool is_cleared, int xp_delta, int player_level_delta, int gold_cnt_delta, int diamond_cnt_delta, int star_cnt_delta, int chest_slot_cnt_delta, OnApiCallBack callback = null)
     {
         info.Remove(0, info.Length);
-        info.AppendFormat("{0},{1},{2},{3},{4},{5},{6},{7}",
+        info.AppendFormat("{0},{1},{2},{3},{4},{5},{6},{7},{8}",
             AccountManager.CurrentUser.UserId, stageNumber,
             is_cleared ? 1 : 0, xp_delta, player_level_delta, gold_cnt_delta, diamond_cnt_delta, star_cnt_delta, chest_slot_cnt_delta);
         SendData((int)ApiProtocol.USER_FINISH_PVE_STAGE, info.ToString(), callback);
