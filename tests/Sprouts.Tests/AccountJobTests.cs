@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 // The player's account jobs: logging in with the server down, changing the name, the settings.
@@ -10,7 +13,8 @@ public class AccountJobTests
 
 	static string LastScreen(string output) { return output.Substring(output.LastIndexOf("[screen] scene:")); }
 
-	// Job 1: with the API server down a new account can't be created: the login screen shows the connection warning.
+	// Job 1: with the API server down, or answering with something else than its JSON, a new account can't be created: the login
+	// screen shows the connection warning.
 	// An account that logged in before goes on offline to the lobby with what it saved; "play online" then fails with a warning.
 	[Fact]
 	public void LoginWithTheServerDownWarnsANewAccountAndTakesAReturningOneOffline()
@@ -18,6 +22,27 @@ public class AccountJobTests
 		string fresh = HostRun.Run("wait 6\nscreen\nquit\n", 120, "--no-servers");
 		Assert.Contains("[screen] scene: 1.Login\n[screen] popups: WarningPopup\n", fresh.Replace("\r", ""));
 		Assert.Contains("[screen] text WarningPopup/msg: Your account could not be created. Check your connection and try again.", fresh);
+
+		// An API address that answers with a web page in place of the server's JSON warns the same way.
+		int port = World.FreePort();
+		var page = new HttpListener();
+		page.Prefixes.Add($"http://127.0.0.1:{port}/");
+		page.Start();
+		new Thread(() =>
+		{
+			while (page.IsListening)
+			{
+				HttpListenerContext c;
+				try { c = page.GetContext(); } catch (Exception) { return; }
+				byte[] body = Encoding.UTF8.GetBytes("<html><body>Service unavailable</body></html>");
+				c.Response.OutputStream.Write(body, 0, body.Length);
+				c.Response.Close();
+			}
+		}) { IsBackground = true }.Start();
+		string paged;
+		try { paged = HostRun.Run("wait 6\nscreen\nquit\n", 120, "--api-port", port.ToString(), "--no-servers"); }
+		finally { page.Stop(); }
+		Assert.Contains("[screen] text WarningPopup/msg: Your account could not be created. Check your connection and try again.", paged);
 
 		string data = Path.Combine(Path.GetTempPath(), "sprouts-test-" + Guid.NewGuid().ToString("N"));
 		HostRun.Run(LobbyTests.ToLobby + "quit\n", 120, "--data", data);

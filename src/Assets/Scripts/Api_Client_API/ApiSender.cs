@@ -121,7 +121,16 @@ public class ApiSender : Singleton<ApiSender>
         else if (www.isDone)
         {
             //recieve
-            DoRecieve(request, Encoding.UTF8.GetString(www.bytes), callback);
+            try
+            {
+                DoRecieve(request, Encoding.UTF8.GetString(www.bytes), callback);
+            }
+            catch (Exception)
+            {
+                JSONObject result = new JSONObject();
+                result.AddField("errno", ReturnCode.ERR_NETWORK);
+                if (callback != null) callback(result);
+            }
 
             CheckInternet.SetOnline();
             ConnectTimeout = CONNECT_TIMEOUT_MIN;
